@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using BackupAndRestoration.Globals;
+using EP.Net.Logger;
+using System.Collections.Concurrent;
+
+namespace BackupAndRestoration.Helpers
+{
+    public class UNCHelper
+    {
+        private static readonly string MupPrefix;
+        private static List<string> driversList;
+        private static string machineName;
+
+        static UNCHelper()
+        {
+            driversList = new List<string>();
+            DriverInfoHelper.drivers().ForEach(item => { driversList.Add(item.Ltr.Replace(":", string.Empty)); });
+            driversList.Add("admin");
+            MupPrefix = string.Format(@"{0}device{0}mup{0}", Path.DirectorySeparatorChar);
+            machineName = Environment.MachineName + Path.DirectorySeparatorChar;
+        }
+
+        public static bool TryConvertMupToLocalPaths(string path, out List<string> paths)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                paths = null;
+                return false;
+            }
+            string cleaned_path = path.ToLower();
+            if (!cleaned_path.StartsWith(MupPrefix))
+            {
+                paths = null;
+                return false;
+            }
+            paths = new List<string>();
+            cleaned_path = cleaned_path.Remove(0, MupPrefix.Length);
+            //remove machine name if exists
+            if (cleaned_path.StartsWith(machineName, StringComparison.CurrentCultureIgnoreCase))
+            {
+                cleaned_path = cleaned_path.Remove(0, machineName.Length);
+            }
+            foreach (var driver in driversList)
+            {
+                var cleanMupPrefix = driver + "$" + Path.DirectorySeparatorChar;
+                var driverFormatPrefix = driver + ":" + Path.DirectorySeparatorChar;
+
+                if (cleaned_path.StartsWith(cleanMupPrefix, StringComparison.CurrentCultureIgnoreCase))
+                {
+                    //found matching driver - change the path
+                    cleaned_path = driverFormatPrefix + cleaned_path.Remove(0, cleanMupPrefix.Length);
+                    paths.Add(cleaned_path);
+                    return true;
+                }
+            }
+            foreach (var driver in driversList)
+            {
+                var driverFormatPrefix = driver + ":" + Path.DirectorySeparatorChar;
+                paths.Add(driverFormatPrefix + cleaned_path);
+            }
+            return true;
+        }
+    }
+}

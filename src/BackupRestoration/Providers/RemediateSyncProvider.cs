@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+using BackupAndRestoration.Helpers.Logging;
+using BackupAndRestoration.Proxy;
+using EPNetUtils.Core;
+
+namespace BackupAndRestoration.Providers
+{
+    using RemediationProxyLib;
+
+    using RemediationServiceContractLib;
+
+    public class RemediateSyncProvider : IDisposable
+    {
+        private ConcurrentDictionary<string, RequestInfo> _info = new ConcurrentDictionary<string, RequestInfo>(StringComparer.OrdinalIgnoreCase);
+
+        private EventWaitHandle _signalRemediateFiles = new AutoResetEvent(false);
+
+        private ConcurrentDictionary<long, string> _infoMapper = new ConcurrentDictionary<long, string>();
+
+        private bool _finishCallRemediate = false;
+
+        private bool disposed = false;
+
+        private string _incidenteId;
+
+        private bool _registerCallBack;
+
+        private object _lockCallBack = new object();
+
+        public RemediateSyncProvider(string incidenteId) : this(incidenteId, true)
+        {            
+        }
+
+        public RemediateSyncProvider(string incidenteId, bool registerCallBack)
+        {
+            _incidenteId = incidenteId;
+            _registerCallBack = registerCallBack;
+
+            if (_registerCallBack)
+            {
+                RemediationConnector.Instance.RegisterCallback(_incidenteId, RemediationCallback);
+            }
+        }
+
+        public bool RemediateFiles(IEnumerable<string> paths, RemediationType type, int msTimeout)
+        {
+            if (!RemediationConnector.Instance.IsInit)
+                return false;
+
+            foreach (var path in paths)
+            {
+                long requestId = RemediationConnector.Instance.RemediateFile(path, _incidenteId, type);
+                if (_registerCallBack && !_infoMapper.ContainsKey(requestId))
+                {
+                    _infoMapper.TryAdd(requestId, path);
+                }                
+            }
+
+            _finishCallRemediate = true;
+            return !_signalRemediateFiles.WaitOne(msTimeout);
+        }
+
+        public void RemediationCallback(RequestInfo requestInfo)
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            if (requestInfo == null)
+            {
+                return;
+            }
+
+            
+            try
+            {
+                string path;
+                if (_infoMapper.TryGetValue(requestInfo.RequestId, out path) && requestInfo.Status != RequestStatus.NotFound && requestInfo.Status != RequestStatus.Pending)
+                {
+                    _info.TryAdd(path, requestInfo);
+                }
+
+                if (_finishCallRemediate && _info.Count == _infoMapper.Count)
+                {
+                    _signalRemediateFiles.Set();
+                }
+            }
+            catch(Exception ex)
+            {                
+                Logger.Instance.WriteLog(GetType(), LogLevel.DO_ERROR, "RemediationCallback is failed, Error {0}", ex.ToString());
+            }
+        }
+
+        public ConcurrentDictionary<string, RequestInfo> RemediationInfo 
+        { 
+            get
+            {
+                if (_info == null)
+                {
+                    _info = new ConcurrentDictionary<string, RequestInfo>();
+                }
+
+                return _info;
+            }
+        }
+
+        // Use C# destructor syntax for finalization code.
+        // This destructor will run only if the Dispose method 
+        // does not get called.
+        ~RemediateSyncProvider()
+        {
+            Dispose(false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            // This object will be cleaned up by the Dispose method.
+            // Therefore, you should call GC.SupressFinalize to
+            // take this object off the finalization queue 
+            // and prevent finalization code for this object
+            // from executing a second time.
+            GC.SuppressFinalize(this);
+        }
+
+        public void Dispose(bool disposing)
+        {
+            // Check to see if Dispose has already been called.
+            if (!this.disposed && disposing)
+            {
+                this.disposed = true;
+
+                if (_registerCallBack)
+                {
+                    RemediationConnector.Instance.UnRegisterCallback(_incidenteId);                    
+                }
+
+                if (_signalRemediateFiles != null)
+                {
+                    _signalRemediateFiles.Dispose();
+                }
+
+                if (_info != null)
+                {
+                    _info.Clear();
+                    _info = null;
+                }
+
+                if (_infoMapper != null)
+                {
+                    _infoMapper.Clear();
+                    _infoMapper = null;
+                }
+            }
+        }
+    }
+}

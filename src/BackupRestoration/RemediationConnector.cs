@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Concurrent;
+using BackupAndRestoration.Helpers;
+using BackupAndRestoration.Helpers.Logging;
+using EPNetUtils.Helper;
+
+namespace BackupAndRestoration.Proxy
+{
+    using EPNetUtils.Core;
+
+    using RemediationProxyLib;
+
+    using RemediationServiceContractLib;
+
+    public class RemediationConnector
+    {
+        private static object _sync = new object();
+
+        private static Type _source = typeof(RemediationConnector);
+
+        private static volatile RemediationConnector _self;
+
+        private RemediationProxy _proxy;
+
+        private bool _isInit;
+
+        private ConcurrentDictionary<string, RemediationCallback> _callbacksTrack = new ConcurrentDictionary<string, RemediationCallback>(StringComparer.OrdinalIgnoreCase);
+
+        private RemediationConnector()
+        {
+            try
+            {
+                string path = RegistriesHelper.ReadSoftwareRegistryKeyValue(@"WeldeVel\Endpoint Security\Remediation", "InstallDir") + "\\";
+                if (string.IsNullOrEmpty(path))
+                {
+                    return;
+                }
+
+                AssemblyResolverHelper.AddDirectory(path);
+
+                Start();
+            }
+            catch (System.Exception)
+            {
+                
+                _isInit = false;
+                return;
+            }
+        }
+
+        public static RemediationConnector Instance
+        {
+            get
+            {
+                if (_self == null)
+                {
+                    lock (_sync)
+                    {
+                        if (_self == null)
+                        {
+                            _self = new RemediationConnector();
+                        }
+                    }
+                }
+
+                return _self;
+            }
+        }
+
+        
+        public void Start()
+        {
+            RemediationProxy.Initialize(ClientIdentifier.BackupAndRestoration);
+            _proxy = new RemediationProxy();
+            _isInit = true;
+        }
+
+        public void Stop()
+        {
+            if (IsInit)
+            {
+                RemediationProxy.Deinitialize();
+            }
+        }
+
+        public bool IsInit
+        {
+            get
+            {
+                return _isInit && _proxy != null;
+            }
+        }
+
+        public bool RegisterCallback(string incidenteId, RemediationCallback callback)
+        {
+            return _callbacksTrack.TryAdd(incidenteId, callback);                                    
+        }
+
+        public bool UnRegisterCallback(string incidenteId)
+        {
+            RemediationCallback c;
+            return _callbacksTrack.TryRemove(incidenteId, out c);
+        }
+
+        public long RemediateFile(string path, string incidenteId, RemediationType type)
+        {
+            if (!IsInit)
+                return -1;
+
+            long requestId;
+            if (_callbacksTrack.ContainsKey(incidenteId))
+            {
+                requestId = _proxy.RemediateFile(path, type, incidenteId, true, RemediationCallback);
+            }
+            else
+            {
+                requestId = _proxy.RemediateFile(path, type, incidenteId, true, null);
+            }            
+
+            return requestId;
+        }
+
+        public void RemediationCallback(RequestInfo requestInfo)
+        {
+            if (requestInfo == null || string.IsNullOrEmpty(requestInfo.IncidentId))
+            {
+                return;
+            }
+
+            RemediationCallback cb;
+            if (_callbacksTrack.TryGetValue(requestInfo.IncidentId, out cb) && cb != null)
+            {
+                cb(requestInfo);
+            }            
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using BackupAndRestoration.Entities.Rank;
+using BackupAndRestoration.Globals.Enumerations;
+
+namespace BackupAndRestoration.Entities.Policy
+{
+    /// <summary>
+    /// Policy/ranking for total modified files
+    /// </summary>
+    public class TotalModifiedFilesPolicy : BaseDetectionPolicy<RangRank<int>>
+    {
+        public TotalModifiedFilesPolicy(int maxValue, DetectionMode mode) : base(maxValue,mode)
+        {
+        }
+
+        protected override void SetDefaultRangeRanks()
+        {
+            RangeRanks.Add(new RangRank<int>((int)(MaxValueFromPolicy * 0.2), (int)(MaxValueFromPolicy * 0.3), 2));
+            RangeRanks.Add(new RangRank<int>((int)(MaxValueFromPolicy * 0.4), (int)(MaxValueFromPolicy * 0.5), 4));
+            RangeRanks.Add(new RangRank<int>((int)(MaxValueFromPolicy * 0.6), (int)(MaxValueFromPolicy * 0.7), 6));
+            RangeRanks.Add(new RangRank<int>((int)(MaxValueFromPolicy * 0.8), (int)(MaxValueFromPolicy * 0.9), 8));
+            RangeRanks.Add(new RangRank<int>(MaxValueFromPolicy, int.MaxValue, 10));
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.Threading;
+
+namespace BackupAndRestoration.SystemInternalProcedures
+{
+    public class TelemetryData
+    {
+        private static int DriverCallsCount = 0;
+        private static int DBInsertions = 0;
+        private static int NetworkDBInsertions = 0;
+
+        public static void getCounters(ref int driverCalls, ref int dbInsertions, ref int networkInsertions)
+        {
+            driverCalls = DriverCallsCount;
+            dbInsertions = DBInsertions;
+            networkInsertions = NetworkDBInsertions;
+        }
+
+        public static void InitializeCounters()
+        {
+            Interlocked.Exchange(ref DriverCallsCount, 0);
+            Interlocked.Exchange(ref DBInsertions, 0);
+            Interlocked.Exchange(ref NetworkDBInsertions, 0);
+        }
+
+        public static void IncrementDriverCalls()
+        {
+            Interlocked.Increment(ref DriverCallsCount);
+        }
+
+        public static void IncrementDBInsertions()
+        {
+            Interlocked.Increment(ref DBInsertions);
+        }
+
+        public static void IncrementNetworkDBInsertions()
+        {
+            Interlocked.Increment(ref NetworkDBInsertions);
+        }
+    }
+}
