@@ -7,6 +7,7 @@ using EPNetUtils.Helper;
 namespace BackupAndRestoration.Proxy
 {
     using EPNetUtils.Core;
+    using LogLevel = EPNetUtils.Core.LogLevel;
 
     using RemediationProxyLib;
 

@@ -7,17 +7,6 @@ namespace BackupAndRestoration.Globals
 {
     public static class Constants
     {
-        internal static class Logger
-        {
-            internal const double LogFileSizeLimitInMB = 10;
-            internal const string EndpointLogsDirectory = @"WeldeVel\Logs";
-            internal const int DefaultTimeout = 5000;
-            internal const string LogFileName = "BackupAndRestoration.log";
-            internal const string ZipExtention = ".zip";
-            internal static readonly string ProgramData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            internal static readonly string LogWorkingDirectory = Path.Combine(ProgramData, EndpointLogsDirectory);
-            internal static string LogZipName = "BackupAndRestoration log " + DateTime.Now.ToString("dd-MM-yy HH-mm-ss");
-        }
         /// <summary>
         /// The class is used for migration tables data after an upgrade.
         /// We insert datta to a table uing Insert query and Select to retrieve all data from the original table after an upgrade

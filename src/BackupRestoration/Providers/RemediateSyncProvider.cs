@@ -5,6 +5,7 @@ using System.Threading;
 using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Proxy;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.Providers
 {

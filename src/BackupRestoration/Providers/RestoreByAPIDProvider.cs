@@ -4,15 +4,13 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using BackupAndRestoration.DataLayer;
-using BackupAndRestoration.DataLayer.BackupAgentSystemService;
 using BackupAndRestoration.Entities;
-using BackupAndRestoration.Exceptions;
 using BackupAndRestoration.Extensions;
 using BackupAndRestoration.Globals;
-using BackupAndRestoration.Globals.Configuration;
 using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Helpers.Logging;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.Providers
 {
@@ -114,7 +112,7 @@ namespace BackupAndRestoration.Providers
                     }
 
                     string fileName = Path.GetFileName(entity.path);
-                    string filePath = EPNetUtils.Helper.PathHelper.GetDirectoryName(entity.path);
+                    string filePath = PathHelper.GetDirectoryName(entity.path);
 
                     Logger.Instance.WriteLog(this.GetType(), LogLevel.DO_DEBUG,
                         "Query GetFilesToRestoreByTime = " + DataAccessConstants.SQLCommands.GetFilesToRestoreByTime,

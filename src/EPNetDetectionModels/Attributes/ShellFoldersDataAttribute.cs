@@ -1,5 +1,5 @@
 using System;
-using BackupAndRestoration.Globals.Enumerations;
+using static BackupAndRestoration.Globals.Enumerations;
 using EPNetUtils.Helper;
 
 namespace BackupAndRestoration.Attributes
@@ -22,6 +22,44 @@ namespace BackupAndRestoration.Attributes
             FolderGroup = foldersGroup;
             IsPublic = (folderType == ShellFolderType.Public);
         }
+
+        /// <summary>
+        /// C'tor for a user's folder
+        /// </summary>
+        /// <param name="registryValueName">Name of the folder in the user's shell folders registry key</param>
+        /// <param name="defaultPath">Default path, {0} is the user name</param>
+        public ShellFoldersDataAttribute(string registryValueName, string defaultPath)
+        {
+            RegistryValueName = registryValueName;
+            DefaultPath = defaultPath;
+            FolderType = ShellFolderType.Private;
+        }
+
+        /// <summary>
+        /// C'tor for a public folder
+        /// </summary>
+        /// <param name="specialFolder">The public special folder</param>
+        public ShellFoldersDataAttribute(Environment.SpecialFolder specialFolder)
+        {
+            SpecialFolder = specialFolder;
+            FolderType = ShellFolderType.Public;
+            IsPublic = true;
+        }
+
+        /// <summary>
+        /// Name of the folder in the user's shell folders registry key
+        /// </summary>
+        public string RegistryValueName { get; }
+
+        /// <summary>
+        /// Default path of the user's folder, {0} is the user name
+        /// </summary>
+        public string DefaultPath { get; }
+
+        /// <summary>
+        /// The public special folder
+        /// </summary>
+        public Environment.SpecialFolder SpecialFolder { get; }
 
         /// <summary>
         /// Is this shell folder is public

@@ -9,7 +9,6 @@ using BackupAndRestoration.Listeners;
 using BackupAndRestoration.Policy;
 using BackupAndRestoration.Providers;
 using BackupAndRestoration.Queues;
-using BackupAndRestoration.Serializers;
 using BackupAndRestoration.SystemInternalProcedures;
 using BackupAndRestoration.Threading;
 using System;
@@ -20,7 +19,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using BackupAndRestoration.SystemInternalProcedures.MaintenanceEnumerations;
+using static BackupAndRestoration.SystemInternalProcedures.MaintenanceEnumerations;
 
 namespace BackupAndRestoration
 {

@@ -7,6 +7,7 @@ using BackupAndRestoration.Globals;
 using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Helpers.Logging;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.Converters
 {
@@ -83,8 +84,8 @@ namespace BackupAndRestoration.Converters
                     if (colNum > (int)ColumnIndex.OriginalPath && res[(int)ColumnIndex.OriginalPath] != null)
                     {
                         string userMode = null;
-                        entity.OriginalPath = EPNetUtils.Helper.DriverInfoHelper.ReplaceVolumeWithLtrDriver(res[(int)ColumnIndex.OriginalPath].GetDirectoryName(), ref userMode);
-                        entity.AlternatePath = EPNetUtils.Helper.UNCHelper.NormalizeNtPathToLocalPath(res[(int)ColumnIndex.OriginalPath].GetDirectoryName());
+                        entity.OriginalPath = DriverInfoHelper.ReplaceVolumeWithLtrDriver(res[(int)ColumnIndex.OriginalPath].GetDirectoryName(), out userMode);
+                        entity.AlternatePath = UNCHelper.NormalizeNtPathToLocalPath(res[(int)ColumnIndex.OriginalPath].GetDirectoryName());
 
                         entity.OriginalFileName = res[(int)ColumnIndex.OriginalPath].GetFileName();
 

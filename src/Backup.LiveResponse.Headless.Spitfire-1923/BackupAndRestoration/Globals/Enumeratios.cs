@@ -1,6 +1,6 @@
 namespace BackupAndRestoration.Globals
 {
-    public static class Enumeratios
+    public static class BackupEnumerations
     {
         public static bool IsBackupSkipAndNotify(CpbBackupReason backupReason)
         {
@@ -12,20 +12,41 @@ namespace BackupAndRestoration.Globals
             }
             return false;
         }
-        [System.Flags]
-        public enum TriggerType
+        public enum SQLTable
         {
-            ModifiedFilesPerMinute = 1,
-            TotalModifiedFiles = 2,
-            ModifiedDifferentFileTypes = 4,
-            ModifiedSpecificFileType = 8,
-            Ranking = 16,
-            DummyPotFilesModified = 32,
-            MBRDetection = 64,
-            ModifiedSpecificFolders = 128,
-            All =ModifiedFilesPerMinute | TotalModifiedFiles | ModifiedDifferentFileTypes | ModifiedSpecificFileType | Ranking | DummyPotFilesModified | MBRDetection | ModifiedSpecificFolders,
+            Operations = 0,
+            File,
+            Directory,
+            Process,
         }
 
+        public enum CpbBackupReason : int
+        {
+            BackupReasonInvalid = -1,
+            BackupReasonCreateOverwrite = 0,
+            BackupReasonWrite,
+            BackupReasonWriteMapping,
+            BackupReasonRenameSource,
+            BackupReasonRenameDestination,
+            BackupReasonDelete,
+            BackupReasonDelete1,
+            BackupReasonTruncate,
+            BackupReasonSkipDueSizeLimitation,
+            BackupReasonSkipDueExemptProcess,
+            BackupReasonSkipDueInternalError,
+            BackupReasonMax,
+        };
+
+        public enum TelemetryInformation
+        {
+            RestorationByIncident = 104201,
+            BackupUpdate = 104202,
+            BackupDBPurge = 104203,
+        };
+    }
+
+    public static class RestoreEnumerations
+    {
         public enum RestoreRequestType
         {
             Search = 0,
@@ -66,13 +87,41 @@ namespace BackupAndRestoration.Globals
             Policy,
             Original,
             Symbolic,
+            Network,
         }
-        public enum SQLTable
+
+        [System.Flags]
+        public enum RemediationStatus
         {
-            Operations = 0,
-            File,
-            Directory,
-            Process,
+            None = 0x1,
+            NeedQuarantine = 0x2,
+            QuarantineFailed = 0x4,
+            QuarantineInProgress = 0x8,
+            QuarantineAnyStatus = NeedQuarantine | QuarantineFailed | QuarantineInProgress,
+        }
+
+        public enum DirectoryAccess
+        {
+            No = 0,
+            Yes,
+            RequiresImperonsation,
+        }
+    }
+
+    public static class Enumerations
+    {
+        [System.Flags]
+        public enum TriggerType
+        {
+            ModifiedFilesPerMinute = 1,
+            TotalModifiedFiles = 2,
+            ModifiedDifferentFileTypes = 4,
+            ModifiedSpecificFileType = 8,
+            Ranking = 16,
+            DummyPotFilesModified = 32,
+            MBRDetection = 64,
+            ModifiedSpecificFolders = 128,
+            All =ModifiedFilesPerMinute | TotalModifiedFiles | ModifiedDifferentFileTypes | ModifiedSpecificFileType | Ranking | DummyPotFilesModified | MBRDetection | ModifiedSpecificFolders,
         }
 
         public enum DetectionMode : int
@@ -91,16 +140,6 @@ namespace BackupAndRestoration.Globals
             Self = 0x2,
 
             RankingAndSelf = Ranking | Self,
-        }
-
-        [System.Flags]
-        public enum RemediationStatus
-        {
-            None = 0x1,
-            NeedQuarantine = 0x2,
-            QuarantineFailed = 0x4,
-            QuarantineInProgress = 0x8,
-            QuarantineAnyStatus = NeedQuarantine | QuarantineFailed | QuarantineInProgress,
         }
         
         public enum Extension
@@ -122,53 +161,6 @@ namespace BackupAndRestoration.Globals
             wmv,
             txt,
             ico,
-        }
-
-        public enum CpbBackupReason : int
-        {
-            BackupReasonInvalid = -1,
-            BackupReasonCreateOverwrite = 0,
-            BackupReasonWrite,
-            BackupReasonWriteMapping,
-            BackupReasonRenameSource,
-            BackupReasonRenameDestination,
-            BackupReasonDelete,
-            BackupReasonDelete1,
-            BackupReasonTruncate,
-            BackupReasonSkipDueSizeLimitation,
-            BackupReasonSkipDueExemptProcess,
-            BackupReasonSkipDueInternalError,
-            BackupReasonMax,
-        };
-
-        public enum FileSizes
-        {
-            Bytes = 0,
-            KB,
-            MB,
-            GB,
-            TB,
-        };
-
-        public enum TelemetryInformation
-        {
-            RestorationByIncident = 104201,
-            BackupUpdate = 104202,
-            BackupDBPurge = 104203,
-        };
-
-        public enum SystemInternalProcedures
-        {
-            ConsistencyProcedure = 0,
-            PurgeProcedure,
-            TelemetryProcedure,
-            ShellFoldersProcedure,
-        };
-
-        public enum SystemInternalProcedureStatus
-        {
-            Failed = 0,
-            Success = 1,
         }
 
         public enum ShellFoldersGroup
@@ -209,6 +201,75 @@ namespace BackupAndRestoration.Globals
             PublicVideos = 0x200,
             [Attributes.ShellFoldersData(System.Environment.SpecialFolder.CommonDocuments)]
             PublicDocuments = 0x400,
+        }
+
+        public enum ShellFolderType
+        {
+            Private = 0,
+            Public,
+        }
+    }
+}
+
+namespace BackupAndRestoration.SystemInternalProcedures
+{
+    public static class MaintenanceEnumerations
+    {
+        public enum FileSizes
+        {
+            Bytes = 0,
+            KB,
+            MB,
+            GB,
+            TB,
+        };
+
+        public enum SystemInternalProcedures
+        {
+            ConsistencyProcedure = 0,
+            PurgeProcedure,
+            TelemetryProcedure,
+            ShellFoldersProcedure,
+        };
+
+        public enum SystemInternalProcedureStatus
+        {
+            Failed = 0,
+            Success = 1,
+        }
+
+        /// <summary>
+        /// Maintenance tasks that the main service runs; None is what an unknown task name parses to
+        /// </summary>
+        public enum MaintenanceTasks
+        {
+            None = 0,
+            PurgeBackupFolder,
+            BackupConsistency,
+            BackupStatisticsTelemetry,
+        }
+
+        public enum ActionMode
+        {
+            Off = 0,
+            Silent,
+            On,
+        }
+
+        public enum IdleState
+        {
+            Idle = 0,
+            Busy,
+            Critical,
+            Unknown,
+        }
+
+        public enum MaintenanceResult
+        {
+            Succeeded = 0,
+            Failed,
+            NotRequired,
+            NotUrgent,
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Text;
 using System.IO;
 using BackupAndRestoration.Extensions;
 using BackupAndRestoration.Helpers.Win32;
-using EP.Net.Logger;
+using BackupAndRestoration.NativeCode;
 
 namespace BackupAndRestoration.Helpers
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using BackupAndRestoration.Globals;
-using EP.Net.Logger;
 using System.Collections.Concurrent;
 
 namespace BackupAndRestoration.Helpers
@@ -21,6 +20,27 @@ namespace BackupAndRestoration.Helpers
             driversList.Add("admin");
             MupPrefix = string.Format(@"{0}device{0}mup{0}", Path.DirectorySeparatorChar);
             machineName = Environment.MachineName + Path.DirectorySeparatorChar;
+        }
+
+        /// <summary>
+        /// Is the path an NT path under the MUP device (a network path as the driver reports it) that needs a local form
+        /// </summary>
+        public static bool IsNPathToEscape(string path)
+        {
+            return !string.IsNullOrEmpty(path) && path.StartsWith(MupPrefix, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The local path of an NT path under the MUP device, string.Empty for any other path
+        /// </summary>
+        public static string NormalizeNtPathToLocalPath(string path)
+        {
+            List<string> paths;
+            if (TryConvertMupToLocalPaths(path, out paths) && paths.Count > 0)
+            {
+                return paths[0];
+            }
+            return string.Empty;
         }
 
         public static bool TryConvertMupToLocalPaths(string path, out List<string> paths)

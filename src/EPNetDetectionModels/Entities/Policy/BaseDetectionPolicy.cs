@@ -1,4 +1,4 @@
-using BackupAndRestoration.Globals.Enumerations;
+using static BackupAndRestoration.Globals.Enumerations;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BackupAndRestoration.Entities.Rank;
-using BackupAndRestoration.Globals.Enumerations;
+using static BackupAndRestoration.Globals.Enumerations;
 using System.IO;
 
 namespace BackupAndRestoration.Entities.Policy

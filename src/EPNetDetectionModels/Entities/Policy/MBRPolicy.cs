@@ -1,5 +1,5 @@
 using BackupAndRestoration.Entities.Rank;
-using BackupAndRestoration.Globals.Enumerations;
+using static BackupAndRestoration.Globals.Enumerations;
 
 namespace BackupAndRestoration.Entities.Policy
 {

@@ -1,5 +1,5 @@
 using BackupAndRestoration.Entities.Rank;
-using BackupAndRestoration.Globals.Enumerations;
+using static BackupAndRestoration.Globals.Enumerations;
 using System.Collections.Generic;
 
 namespace BackupAndRestoration.Entities.Policy

@@ -1,4 +1,4 @@
-using BackupAndRestoration.Globals.Enumerations;
+using static BackupAndRestoration.Globals.Enumerations;
 
 namespace BackupAndRestoration.Entities.Policy
 {

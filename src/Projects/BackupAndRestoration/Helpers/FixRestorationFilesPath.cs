@@ -42,7 +42,7 @@ namespace BackupAndRestoration.Helpers
         private bool IsFileExistInDB(string path)
         {
             string fileName = System.IO.Path.GetFileName(path);
-            string directory = EPNetUtils.Helper.PathHelper.GetDirectoryName(path);
+            string directory = PathHelper.GetDirectoryName(path);
             return _sql.Connection.ExecuteScalar<bool>(DataAccessConstants.SQLCommands.GetIsFileExistByFullPath, fileName, directory);
         }
     }

@@ -17,7 +17,7 @@ namespace BackupAndRestoration.Entities
                 if (!string.IsNullOrEmpty(BackupFileName) &&
                     !string.IsNullOrEmpty(BackupPath))
                 {
-                    var fullPath = string.Format(@"{0}\{1}", BackupPath, BackupFileName);
+                    var fullPath = Path.Combine(BackupPath, BackupFileName);
                     if(File.Exists(fullPath))
                     {
                         var info = new FileInfo(fullPath);

@@ -2,7 +2,7 @@ using System.IO;
 using BackupAndRestoration.Extensions;
 using BackupAndRestoration.Globals;
 using BackupAndRestoration.Policy;
-using EPNetUtils.Helper;
+using BackupAndRestoration.Helpers;
 using Newtonsoft.Json;
 
 namespace BackupAndRestoration.Entities

@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using EPNetUtils.Helper;
+using BackupAndRestoration.Helpers;
 
 namespace BackupAndRestoration.Extensions
 {

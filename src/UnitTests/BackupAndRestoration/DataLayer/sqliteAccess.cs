@@ -98,59 +98,59 @@ namespace BackupAndRestoration.DataLayer
 
                         // SystemInternalProcedure default data 
                         "INSERT INTO SystemInternalProcedures (ProcedureID, ProcedureDesc, ProcedureLastTimeActivated, LastActivatedStatus) " +
-                        "VALUES (" + (int)SystemInternalProcedures.MaintenanceEnumerations.ProcedureId.ConsistencyProcedure +
+                        "VALUES (" + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.ConsistencyProcedure +
                                 ", \"" + SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.ConsistencyProcedure +
-                                "\", " + 0 + ", " + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.ProcedureStatus.RanWithoutIssues + ");" +
+                                "\", " + 0 + ", " + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedureStatus.Success + ");" +
 
                         "INSERT INTO SystemInternalProcedures (ProcedureID, ProcedureDesc, ProcedureLastTimeActivated, LastActivatedStatus) " +
-                        "VALUES (" + (int)SystemInternalProcedures.MaintenanceEnumerations.ProcedureId.PurgeProcedure +
+                        "VALUES (" + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.PurgeProcedure +
                                 ", \"" + SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.PurgeProcedure +
-                                "\", " + 0 + ", " + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.ProcedureStatus.RanWithoutIssues + ");" +
+                                "\", " + 0 + ", " + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedureStatus.Success + ");" +
 
                         "INSERT INTO SystemInternalProcedures (ProcedureID, ProcedureDesc, ProcedureLastTimeActivated, LastActivatedStatus) " +
-                        "VALUES (" + (int)SystemInternalProcedures.MaintenanceEnumerations.ProcedureId.TelemetryProcedure +
+                        "VALUES (" + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.TelemetryProcedure +
                                 ", \"" + SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.TelemetryProcedure +
-                                "\", " + 0 + ", " + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedures.ProcedureStatus.RanWithoutIssues + ");" +
+                                "\", " + 0 + ", " + (int)SystemInternalProcedures.MaintenanceEnumerations.SystemInternalProcedureStatus.Success + ");" +
 
                         // LK_BackupReason  
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonCreateOverwrite + ", \"BackupReasonCreateOverwrite\", \"Create operation which overwrites current file\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonCreateOverwrite + ", \"BackupReasonCreateOverwrite\", \"Create operation which overwrites current file\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonWrite + ", \"BackupReasonWrite\", \"Write operation\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonWrite + ", \"BackupReasonWrite\", \"Write operation\");" +
 
                          "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonWriteMapping + ", \"BackupReasonWriteMapping\", \"creates a mapping with a write permission\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonWriteMapping + ", \"BackupReasonWriteMapping\", \"creates a mapping with a write permission\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonRenameSource + ", \"BackupReasonRenameSource\", \"rename of a monitored source file\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonRenameSource + ", \"BackupReasonRenameSource\", \"rename of a monitored source file\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonRenameDestination + ", \"BackupReasonRenameDestination\", \"replacing a target monitored file\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonRenameDestination + ", \"BackupReasonRenameDestination\", \"replacing a target monitored file\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonDelete + ", \"BackupReasonDelete\", \"file being deleted\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonDelete + ", \"BackupReasonDelete\", \"file being deleted\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonDelete1 + ", \"BackupReasonDelete1\", \"file being deleted, backup is done by file move\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonDelete1 + ", \"BackupReasonDelete1\", \"file being deleted, backup is done by file move\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonTruncate + ", \"BackupReasonTruncate\", \"end of file truncating the file\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonTruncate + ", \"BackupReasonTruncate\", \"end of file truncating the file\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonSkipDueSizeLimitation + ", \"BackupReasonSkipDueSizeLimitation\", \"backup not done due to file size\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonSkipDueSizeLimitation + ", \"BackupReasonSkipDueSizeLimitation\", \"backup not done due to file size\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonSkipDueExemptProcess + ", \"BackupReasonSkipDueExemptProcess\", \"backup not done due to process is exempted\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonSkipDueExemptProcess + ", \"BackupReasonSkipDueExemptProcess\", \"backup not done due to process is exempted\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonSkipDueInternalError + ", \"BackupReasonSkipDueInternalError\", \"backup not done due to internal error\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonSkipDueInternalError + ", \"BackupReasonSkipDueInternalError\", \"backup not done due to internal error\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonMax + ", \"BackupReasonMax\", \"\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonMax + ", \"BackupReasonMax\", \"\");" +
 
                         "INSERT INTO LK_BackupReason (RID,Name,Description) " +
-                        "VALUES (" + (int)Enums.BackupReasonTypes.BackupReasonInvalid + ", \"BackupReasonInvalid\", \"\");" +
+                        "VALUES (" + (int)Globals.BackupEnumerations.CpbBackupReason.BackupReasonInvalid + ", \"BackupReasonInvalid\", \"\");" +
 
                         // index creation on File & Directory for optimization
                         "CREATE INDEX IF NOT EXISTS Ind_FileName On File(Name);"+
@@ -223,7 +223,7 @@ namespace BackupAndRestoration.DataLayer
             public static readonly string GetFilesIndexAndSizePerProcess = "SELECT hp.ProcessPath, FileSize, h.Name " +
                                                                             "FROM Operations s " +
                                                                             "LEFT JOIN Process hp " +
-                                                                            "ON s.RID = hp.RID " +
+                                                                            "ON s.ProcessRID = hp.RID " +
                                                                             "LEFT JOIN File h " +
                                                                             "ON s.OriginalPathRID = h.RID " +
                                                                             "WHERE ProcessPath=\"{0}\"";

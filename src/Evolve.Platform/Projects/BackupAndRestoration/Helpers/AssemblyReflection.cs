@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using BackupAndRestoration.Helpers.Logging;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.Helpers
 {

@@ -3,6 +3,7 @@ using System.IO;
 using EPNetUtils.NativeCode;
 using BackupAndRestoration.Helpers.Logging;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 using EPNetUtils.Helper;
 
 namespace BackupAndRestoration.Helpers

@@ -111,6 +111,21 @@ namespace BackupAndRestoration.Helpers
             return retVal;
         }
 
+        /// <summary>
+        /// The folder part of a path, for paths of any length (empty when the path has no folder)
+        /// </summary>
+        public static string GetDirectoryName(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+                return path;
+
+            int index = path.TrimEnd(Path.DirectorySeparatorChar).LastIndexOf(Path.DirectorySeparatorChar);
+            if (index < 0)
+                return string.Empty;
+
+            return index == 0 ? path.Substring(0, 1) : path.Substring(0, index);
+        }
+
         public static bool IsPassMaxPath(string path)
         {
             return (path != null && (path.Length >= MAX_PATH));

@@ -1,10 +1,42 @@
-using BackupAndRestoration.Globals.RestoreEnumerations;
+using static BackupAndRestoration.Globals.RestoreEnumerations;
 using BackupAndRestoration.SystemInternalProcedures;
-using BackupAndRestoration.SystemInternalProcedures.MaintenanceEnumerations;
+using static BackupAndRestoration.SystemInternalProcedures.MaintenanceEnumerations;
 using System;
 
 namespace BackupAndRestoration.Interfaces
 {
+    public delegate void FinishProcessDelegate(IRestoreProvider sender, FinishEventArgs args);
+
+    public delegate void UpdateProcessDelegate(IRestoreProvider sender, FinishEventArgs args);
+
+    /// <summary>
+    /// A restore request that the restore requests queue listener processes
+    /// </summary>
+    public interface IRestoreProvider
+    {
+        IBaseRestoreRequest Request { get; }
+
+        void ProcessRequest();
+
+        event FinishProcessDelegate FinishProcessEvent;
+
+        event UpdateProcessDelegate UpdateProcessEvent;
+    }
+
+    /// <summary>
+    /// What a restore provider is asked to do
+    /// </summary>
+    public interface IBaseRestoreRequest
+    {
+        string CorrelationId { get; }
+        RestoreRequestSource RequestSource { get; }
+        RestoreRequestType RequestType { get; }
+        RestoreLocation RestoreLocation { get; }
+        string CustomRestoreLocation { get; set; }
+        string DefaultRestoreLocation { get; set; }
+        bool RestoreAllVersions { get; }
+    }
+
     public class FinishEventArgs : EventArgs
     {
         public FinishEventArgs() : this(false) { }

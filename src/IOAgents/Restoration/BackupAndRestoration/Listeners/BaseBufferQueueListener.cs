@@ -2,6 +2,7 @@ using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Interfaces;
 using BackupAndRestoration.Threading;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.Listeners
 {

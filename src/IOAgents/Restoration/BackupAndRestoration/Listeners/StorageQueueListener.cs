@@ -1,13 +1,14 @@
 using System;
 using System.Diagnostics;
 using BackupAndRestoration.DataLayer;
-using BackupAndRestoration.DataLayer.DataAccessConstants;
+using static BackupAndRestoration.DataLayer.DataAccessConstants;
 using BackupAndRestoration.Entities;
 using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Queues;
 using BackupAndRestoration.SystemInternalProcedures;
 using BackupAndRestoration.Threading;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.Listeners
 {

@@ -2,13 +2,14 @@
  using System.Diagnostics;
  using System.Threading;
  using BackupAndRestoration.DataLayer;
- using BackupAndRestoration.DataLayer.DataAccessConstants;
+ using static BackupAndRestoration.DataLayer.DataAccessConstants;
  using BackupAndRestoration.Extensions;
  using BackupAndRestoration.Helpers;
  using BackupAndRestoration.Helpers.Logging;
- using BackupAndRestoration.SystemInternalProcedures.MaintenanceEnumerations;
+ using static BackupAndRestoration.SystemInternalProcedures.MaintenanceEnumerations;
  using BackupAndRestoration.Threading;
  using EPNetUtils.Core;
+ using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.SystemInternalProcedures
 {

@@ -4,7 +4,7 @@ namespace BackupAndRestoration.Entities.RestorationRequests
 {
     using BackupAndRestoration.Globals;
     using Interfaces;
-    using Policy;
+    using BackupAndRestoration.Policy;
     using System.IO;
 
     public abstract class BaseRequestEntity : IBaseRestoreRequest

@@ -1,10 +1,11 @@
 using System;
 using BackupAndRestoration.DataLayer;
-using BackupAndRestoration.DataLayer.DataAccessConstants;
+using static BackupAndRestoration.DataLayer.DataAccessConstants;
 using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Policy;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.SystemInternalProcedures
 {

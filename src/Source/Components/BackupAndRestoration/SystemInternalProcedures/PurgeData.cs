@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using BackupAndRestoration.DataLayer;
-using BackupAndRestoration.DataLayer.DataAccessConstants;
+using static BackupAndRestoration.DataLayer.DataAccessConstants;
 
 namespace BackupAndRestoration.SystemInternalProcedures
 {

@@ -9,8 +9,9 @@ using BackupAndRestoration.Globals;
 using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Policy;
-using BackupAndRestoration.DataLayer.DataAccessConstants;
+using static BackupAndRestoration.DataLayer.DataAccessConstants;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 using Telemetry;
 
 namespace BackupAndRestoration.SystemInternalProcedures

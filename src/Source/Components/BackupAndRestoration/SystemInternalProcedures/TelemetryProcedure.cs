@@ -7,10 +7,11 @@ using BackupAndRestoration.Extensions;
 using BackupAndRestoration.Globals;
 using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Threading;
-using BackupAndRestoration.DataLayer.DataAccessConstants;
+using static BackupAndRestoration.DataLayer.DataAccessConstants;
 using EPNetUtils.Helper;
 using BackupAndRestoration.Policy;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 using System.Collections.Specialized;
 using Telemetry;
 

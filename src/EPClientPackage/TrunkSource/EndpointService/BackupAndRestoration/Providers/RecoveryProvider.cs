@@ -22,7 +22,6 @@ namespace BackupAndRestoration.Providers
         public RecoveryProvider(IBaseRestoreRequest request): base(request)
         {
             this.networkDirAccess = new Dictionary<string, RestoreEnumerations.DirectoryAccess>();
-            this._currentSid = System.Security.Principal.WindowsIdentity.GetCurrent().User.ToString();
         }
         #endregion
 

@@ -6,17 +6,17 @@ using RemediationServiceContractLib;
 using BackupAndRestoration.Entities;
 using BackupAndRestoration.Converters;
 using BackupAndRestoration.DataLayer;
-using BackupAndRestoration.DataLayer.DataAccessConstants;
+using static BackupAndRestoration.DataLayer.DataAccessConstants;
 using BackupAndRestoration.Globals;
-using BackupAndRestoration.Globals.BackupEnumerations;
-using BackupAndRestoration.Globals.RestoreEnumerations;
+using static BackupAndRestoration.Globals.BackupEnumerations;
+using static BackupAndRestoration.Globals.RestoreEnumerations;
 using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Helpers.Logging;
-using BackupAndRestoration.HelperClasses;
 using BackupAndRestoration.Interfaces;
 using BackupAndRestoration.Queues;
 using BackupAndRestoration.Threading;
 using EPNetUtils.Core;
+using LogLevel = EPNetUtils.Core.LogLevel;
 
 namespace BackupAndRestoration.Providers
 {
@@ -136,7 +136,7 @@ namespace BackupAndRestoration.Providers
                     }
 
                     string origFileName = System.IO.Path.GetFileName(mdItem.path);
-                    string origFilePath = EPNetUtils.Helper.PathHelper.GetDirectoryName(mdItem.path);
+                    string origFilePath = PathHelper.GetDirectoryName(mdItem.path);
 
 
                     Logger.Instance.WriteLog(GetType(), LogLevel.DEBUG, "Query GetFilesToRestoreByTime = " + DataAccessConstants.SQLCommands.GetFilesToRestoreByTime, mdItem.time, origFileName, origFilePath);

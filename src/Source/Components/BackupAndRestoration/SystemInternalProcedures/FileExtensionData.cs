@@ -1,0 +1,11 @@
+namespace BackupAndRestoration.SystemInternalProcedures
+{
+    /// <summary>
+    /// Statistics of the backed up files of one extension
+    /// </summary>
+    public class FileExtensionData
+    {
+        public ulong Count { get; set; }
+        public ulong TotalSize { get; set; }
+    }
+}

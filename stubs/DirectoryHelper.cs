@@ -1,0 +1,33 @@
+// Stands in for EPNetUtils.Helper.DirectoryHelper (the maker's EPNetUtils.dll).
+// Over System.IO: ListFiles lists a folder's files (leaving out Hidden ones unless asked; Mono marks
+// dot-files Hidden), ForceDeleteDirectory clears ReadOnly attributes and then deletes the folder.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace EPNetUtils.Helper
+{
+    public static class DirectoryHelper
+    {
+        public static List<string> ListFiles(string dir, string searchPattern, SearchOption option, bool includeHidden)
+        {
+            return Directory.EnumerateFiles(dir, searchPattern, option)
+                .Where(f => includeHidden || (File.GetAttributes(f) & FileAttributes.Hidden) == 0)
+                .ToList();
+        }
+
+        public static void ForceDeleteDirectory(string dir, bool recursive)
+        {
+            var root = new DirectoryInfo(dir);
+            var entries = recursive ? root.EnumerateFileSystemInfos("*", SearchOption.AllDirectories) : Enumerable.Empty<FileSystemInfo>();
+            foreach (var entry in entries.Concat(new[] { root }))
+            {
+                if ((entry.Attributes & FileAttributes.ReadOnly) != 0)
+                {
+                    entry.Attributes &= ~FileAttributes.ReadOnly;
+                }
+            }
+            root.Delete(recursive);
+        }
+    }
+}
