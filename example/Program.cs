@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BackupAndRestoration;
+using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Interfaces;
 using BackupAndRestoration.Queues;
@@ -91,7 +92,7 @@ namespace Example
             #region BAR driver: back up the files and report each backup
             string backupFolder = Path.Combine(workDir, "\\SandBlastBackup");
             Directory.CreateDirectory(backupFolder);
-            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            long now = EpochConverter.ConvertDateTimeToLong(DateTime.Now);
             long processCreationTime = now - 60000;
             foreach (string file in files)
             {

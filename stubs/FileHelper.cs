@@ -1,6 +1,7 @@
 // Stands in for EPNetUtils.Helper.FileHelper (the maker's EPNetUtils.dll). The Win32 DeleteFile is File.Delete
 // here, after dropping a long-path prefix (\\?\ or //?/). Both report failure by their result, never throw.
 using System.IO;
+using EPNetUtils.NativeCode;
 
 namespace EPNetUtils.Helper
 {
@@ -8,7 +9,7 @@ namespace EPNetUtils.Helper
     {
         public static bool DeleteFileUsingWinApi(string path)
         {
-            path = StripLongPathPrefix(path);
+            path = Kernel32.StripLongPathPrefix(path);
             return File.Exists(path) && TryDeleteFile(path);
         }
 
@@ -26,11 +27,6 @@ namespace EPNetUtils.Helper
             {
                 return false;
             }
-        }
-
-        private static string StripLongPathPrefix(string path)
-        {
-            return path.StartsWith(@"\\?\") ? path.Substring(4) : path.StartsWith("//?/") ? path.Substring(3) : path;
         }
     }
 }

@@ -20,7 +20,8 @@ namespace EPNetUtils.NativeCode
             }
         }
 
-        private static string StripLongPathPrefix(string path)
+        /// <summary>The plain path of a long-path prefixed one (the other stand-ins over kernel32 use it too)</summary>
+        internal static string StripLongPathPrefix(string path)
         {
             return path.StartsWith(@"\\?\") ? path.Substring(4) : path.StartsWith("//?/") ? path.Substring(3) : path;
         }

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using EPNetUtils.NativeCode;
 
 namespace BackupAndRestoration.NativeCode
 {
@@ -45,26 +46,26 @@ namespace BackupAndRestoration.NativeCode
 
         public static bool CreateDirectory(string path, IntPtr securityAttributes)
         {
-            path = Plain(path);
+            path = Kernel32.StripLongPathPrefix(path);
             return GetFileAttributes(path) == NativeTypes.FileAttributes.INVALID_FILE_ATTRIBUTES
                 && Try(() => Directory.CreateDirectory(path));
         }
 
         public static bool RemoveDirectory(string path)
         {
-            return Try(() => Directory.Delete(Plain(path), false));
+            return Try(() => Directory.Delete(Kernel32.StripLongPathPrefix(path), false));
         }
 
         public static NativeTypes.FileAttributes GetFileAttributes(string path)
         {
             var attributes = NativeTypes.FileAttributes.INVALID_FILE_ATTRIBUTES;
-            Try(() => attributes = (NativeTypes.FileAttributes)File.GetAttributes(Plain(path)));
+            Try(() => attributes = (NativeTypes.FileAttributes)File.GetAttributes(Kernel32.StripLongPathPrefix(path)));
             return attributes;
         }
 
         public static IntPtr FindFirstFile(string pattern, out NativeTypes.WIN32_FIND_DATA data)
         {
-            pattern = Plain(pattern);
+            pattern = Kernel32.StripLongPathPrefix(pattern);
             int cut = pattern.LastIndexOfAny(new[] { '\\', '/' });
             string folder = cut < 0 ? "." : pattern.Substring(0, Math.Max(cut, 1));
             Queue<FileSystemInfo> entries = null;
@@ -117,11 +118,6 @@ namespace BackupAndRestoration.NativeCode
             {
                 return false;
             }
-        }
-
-        private static string Plain(string path)
-        {
-            return path.StartsWith(@"\\?\") ? path.Substring(4) : path.StartsWith("//?/") ? path.Substring(3) : path;
         }
     }
 }

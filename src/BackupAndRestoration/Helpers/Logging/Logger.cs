@@ -38,6 +38,14 @@ namespace BackupAndRestoration.Helpers.Logging
         private Logger(string logFilePath)
         {
             LogFilePath = logFilePath;
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(LogFilePath)));
+            }
+            catch (Exception)
+            {
+                //Logging never stops the component
+            }
         }
 
         public string LogFilePath { get; private set; }
@@ -117,7 +125,6 @@ namespace BackupAndRestoration.Helpers.Logging
             {
                 lock (_syncWrite)
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(LogFilePath)));
                     File.AppendAllText(LogFilePath, line.ToString() + Environment.NewLine);
                 }
             }
