@@ -1,6 +1,7 @@
 // Stands in for EPNetUtils.Helper.DirectoryHelper (the maker's EPNetUtils.dll).
 // Over System.IO: ListFiles lists a folder's files (leaving out Hidden ones unless asked; Mono marks
-// dot-files Hidden), ForceDeleteDirectory clears ReadOnly attributes and then deletes the folder.
+// dot-files Hidden), ForceDeleteDirectory clears ReadOnly attributes, deletes the folder's content and, with
+// includeRoot, the folder itself.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -16,18 +17,31 @@ namespace EPNetUtils.Helper
                 .ToList();
         }
 
-        public static void ForceDeleteDirectory(string dir, bool recursive)
+        public static void ForceDeleteDirectory(string dir, bool includeRoot)
         {
             var root = new DirectoryInfo(dir);
-            var entries = recursive ? root.EnumerateFileSystemInfos("*", SearchOption.AllDirectories) : Enumerable.Empty<FileSystemInfo>();
-            foreach (var entry in entries.Concat(new[] { root }))
+            foreach (var entry in root.EnumerateFileSystemInfos("*", SearchOption.AllDirectories).Concat(new[] { root }))
             {
                 if ((entry.Attributes & FileAttributes.ReadOnly) != 0)
                 {
                     entry.Attributes &= ~FileAttributes.ReadOnly;
                 }
             }
-            root.Delete(recursive);
+            foreach (var entry in root.EnumerateFileSystemInfos())
+            {
+                if (entry is DirectoryInfo folder)
+                {
+                    folder.Delete(true);
+                }
+                else
+                {
+                    entry.Delete();
+                }
+            }
+            if (includeRoot)
+            {
+                root.Delete();
+            }
         }
     }
 }

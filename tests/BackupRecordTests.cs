@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using BackupAndRestoration.DataLayer;
 using BackupAndRestoration.Helpers.Logging;
 using BackupAndRestoration.Policy;
 using BackupAndRestoration.Queues;
 using BackupAndRestoration.SystemInternalProcedures;
+using BackupAndRestoration.Threading;
 using EPNetUtils.Helper;
 using Xunit;
 
@@ -117,6 +120,38 @@ namespace BackupAndRestoration.Tests
             using (var access = new BackupRestoreDataAccess(folder))
             {
                 Assert.Equal(new[] { "KeptTable", "Operations" }, access.Connection.ExecuteReader(tables).Select(row => row["name"]));
+            }
+        }
+
+        [Fact]
+        public void FlushWaitsHoldEveryWaiterUntilTheFlushEnds()
+        {
+            // a flush that ended with nobody waiting leaves no signal behind for the next one
+            SystemState.Flush();
+            QueueState.FlushStorageQueueEnd();
+            var inFlush = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            SystemState.FlushDelegate hold = () => { inFlush.Set(); release.Wait(); };
+            SystemState.FlushSystemEvent += hold;
+            try
+            {
+                Func<Action, Task> thread = action => Task.Factory.StartNew(action, TaskCreationOptions.LongRunning);
+                Task flush = thread(SystemState.Flush);
+                Assert.True(inFlush.Wait(5000));
+                QueueState.FlushStorageQueueStart();
+                Task[] waiters = { thread(SystemState.WaitFlushSystem), thread(SystemState.WaitFlushSystem), thread(QueueState.WaitFlushStorageQueue), thread(QueueState.WaitFlushStorageQueue) };
+                Thread.Sleep(300);
+                Assert.DoesNotContain(waiters, waiter => waiter.IsCompleted);
+
+                release.Set();
+                QueueState.FlushStorageQueueEnd();
+                Assert.True(Task.WaitAll(waiters, 5000));
+                Assert.True(flush.Wait(5000));
+            }
+            finally
+            {
+                release.Set();
+                SystemState.FlushSystemEvent -= hold;
             }
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using BackupAndRestoration.Entities;
+using BackupAndRestoration.Globals;
 using BackupAndRestoration.Entities.RestorationRequests;
 using BackupAndRestoration.Interfaces;
 using BackupAndRestoration.Providers;
@@ -104,6 +106,15 @@ namespace BackupAndRestoration.Tests
 
             Assert.False(finished.IsSuccess);
             Assert.Equal("RecoveryProvider - RId's array is empty", finished.FailedMessage);
+
+            // a file now stands where the folder was: the copy fails and the item says so
+            Directory.Delete(Path.GetDirectoryName(a), true);
+            File.WriteAllText(Path.GetDirectoryName(a), "not a folder");
+            provider = new RecoveryProvider(new RecoveryRequestEntity("recovery-blocked") { RecoveryRIDs = new[] { rid } });
+            provider.FinishProcessEvent += (sender, args) => finished = args;
+            provider.ProcessRequest();
+
+            Assert.Equal(RestoreEnumerations.RestoreItemStatus.GeneralError, ((System.Collections.Generic.List<RestorationEntity>)finished.Data).Single().RestoreStatus);
         }
 
         [Fact]
@@ -149,6 +160,28 @@ namespace BackupAndRestoration.Tests
         }
 
         [Fact]
+        public void AllVersionsOfALinkedFileStayInItsRestoredFilesFolder()
+        {
+            long now = ComponentFixture.Now;
+            string folder = Path.Combine(_host.WorkDir, "linked");
+            Directory.CreateDirectory(folder);
+            string a = Path.Combine(folder, "a.docx");
+            // the original's name is now a link to another folder: an in-place restore goes to the folder's RestoredFiles
+            System.Diagnostics.Process.Start("ln", "-s " + _host.WorkDir + " " + a).WaitForExit();
+            _host.Backup(a, "version 1", 908, now, now - 1000);
+            _host.Backup(a, "version 2", 908, now, now);
+            _host.Store(2);
+            string incident = NewIncident((a, now));
+
+            _host.Blade.RestoreByIncidentId(incident, true, null, true, "UI");
+
+            Assert.Equal(2, Items(_host.WaitRestore(incident)).Count);
+            Assert.False(File.Exists(Path.Combine(folder, "a_1.docx")));
+            string[] files = Directory.GetFiles(Path.Combine(folder, "RestoredFiles")).OrderBy(file => file).ToArray();
+            Assert.Equal(new[] { "a.docx", "a_1.docx" }, files.Select(Path.GetFileName));
+        }
+
+        [Fact]
         public void FilesThatThePolicyDoesNotBackUpAreReportedAndNotRestored()
         {
             long now = ComponentFixture.Now;
@@ -181,7 +214,9 @@ namespace BackupAndRestoration.Tests
             Assert.Contains("RestorationList.js' not found", feedback[2]);
 
             _host.Blade.RestoreByPID("no-creation-time", target);
-            Assert.Equal("False", _host.WaitRestore("no-creation-time")[1]);
+            feedback = _host.WaitRestore("no-creation-time");
+            Assert.Equal("False", feedback[1]);
+            Assert.Contains("IndexOutOfRangeException", feedback[2]);
         }
     }
 }

@@ -80,10 +80,10 @@ namespace BackupAndRestoration.Globals
             public static readonly string GetIsFileExistByFullPath = "SELECT EXISTS(SELECT 1 FROM ViewAllOriginalFiles WHERE lower(Org_FileName) = lower(\"{0}\")" +
                                                                                         " AND lower(Org_FilePath) = lower(\"{1}\")" +
                                                                                         "LIMIT 1);";
-            public static readonly string GetNumOfFilesPerProcess = "SELECT Process.ProcessPath , COUNT(OriginalPathRID) AS NumberOfFiles FROM Operations LEFT JOIN Process ON Process.RID=Operations.RID GROUP BY Process.ProcessPath";
+            public static readonly string GetNumOfFilesPerProcess = "SELECT Process.ProcessPath , COUNT(OriginalPathRID) AS NumberOfFiles FROM Operations LEFT JOIN Process ON Process.RID=Operations.ProcessRID GROUP BY Process.ProcessPath";
             public static readonly string GetDifferentProcessPaths = "SELECT DISTINCT ProcessPath FROM Process WHERE Process.ProcessCreationTimeStamp >{0}";
             public static readonly string GetFilePath = "SELECT File.Name,Directory.Path From File join Directory On File.DirRid=Directory.RID WHERE File.RID={0}";
-            public static readonly string GetFilesIndexAndSizePerProcess = "SELECT hp.ProcessPath, FileSize, h.Name FROM Operations s LEFT JOIN Process hp ON s.RID = hp.RID LEFT JOIN File h ON s.OriginalPathRID = h.RID WHERE ProcessPath=\"{0}\"";
+            public static readonly string GetFilesIndexAndSizePerProcess = "SELECT hp.ProcessPath, FileSize, h.Name FROM Operations s LEFT JOIN Process hp ON s.ProcessRID = hp.RID LEFT JOIN File h ON s.OriginalPathRID = h.RID WHERE ProcessPath=\"{0}\"";
             public static readonly string GetFileNamesAndSizes = "SELECT FileSize, h.Name FROM Operations s LEFT JOIN File h ON s.OriginalPathRID = h.RID";
             public static readonly string GetInternalUsedDirectories = "SELECT * FROM InternalUsedDirectories";
             public static readonly string GetCountFoldersPerProcess = "SELECT COUNT(d.RID) FROM Operations o INNER JOIN File f ON o.OriginalPathRID = f.RID " +

@@ -61,6 +61,10 @@ namespace BackupAndRestoration.Providers
             }
 
             _finishCallRemediate = true;
+            if (_registerCallBack && _info.Count == _infoMapper.Count)
+            {
+                _signalRemediateFiles.Set();
+            }
             return !_signalRemediateFiles.WaitOne(msTimeout);
         }
 

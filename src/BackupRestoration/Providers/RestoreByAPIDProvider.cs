@@ -85,7 +85,7 @@ namespace BackupAndRestoration.Providers
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
         }
 

@@ -90,8 +90,9 @@ namespace BackupAndRestoration.Helpers
         {
             foreach (var pair in driver_details)
             {
-                //check if partial contains
-                if (path.IndexOf(pair.Key, StringComparison.CurrentCultureIgnoreCase) >= 0)
+                //check if partial contains, up to a separator (HarddiskVolume1 is not in HarddiskVolume10)
+                int index = path.IndexOf(pair.Key, StringComparison.CurrentCultureIgnoreCase), end = index + pair.Key.Length;
+                if (index >= 0 && (end == path.Length || pair.Key.Length == 0 || "\\/".IndexOf(path[end]) >= 0 || "\\/".IndexOf(path[end - 1]) >= 0))
                 {
                     details = pair.Value;
                     return true;

@@ -20,6 +20,7 @@ namespace BackupAndRestoration.Threading
         /// </summary>
         public static void FlushStorageQueueStart()
         {
+            SignalEvents.SignalStorageQueueFlush.Reset();
             _isStorageQueueFlushCalled = true;
         }
 

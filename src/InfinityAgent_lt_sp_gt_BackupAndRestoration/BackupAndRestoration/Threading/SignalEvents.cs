@@ -11,8 +11,8 @@ namespace BackupAndRestoration.Threading
         public static EventWaitHandle SignalRequestsQueue = new AutoResetEvent(false);
         public static CountdownSignal CountActiveThreads = new CountdownSignal();
         public static EventWaitHandle SignalContinuation = new ManualResetEvent(false);
-        public static EventWaitHandle SignalSystemFlush = new AutoResetEvent(false);
-        public static EventWaitHandle SignalStorageQueueFlush = new AutoResetEvent(false);
+        public static EventWaitHandle SignalSystemFlush = new ManualResetEvent(false);
+        public static EventWaitHandle SignalStorageQueueFlush = new ManualResetEvent(false);
     }
     #endregion
 }

@@ -52,6 +52,7 @@ namespace BackupAndRestoration.Threading
         {
 
             Logger.Instance.WriteLog(typeof(SystemState), EPNetUtils.Core.LogLevel.Verbose, "SystemState Flush is called");
+            SignalEvents.SignalSystemFlush.Reset();
             _isFlushCalled = true;
             try
             {

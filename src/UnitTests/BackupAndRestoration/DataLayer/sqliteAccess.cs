@@ -209,7 +209,7 @@ namespace BackupAndRestoration.DataLayer
             public static readonly string GetNumOfFilesPerProcess = "SELECT Process.ProcessPath , COUNT(OriginalPathRID) AS NumberOfFiles " +
                                                                   "FROM Operations " +
                                                                   "LEFT JOIN Process " +
-                                                                  "ON Process.RID=Operations.RID " +
+                                                                  "ON Process.RID=Operations.ProcessRID " +
                                                                   "GROUP BY Process.ProcessPath";
 
             public static readonly string GetDifferentProcessPaths = "SELECT DISTINCT ProcessPath " +

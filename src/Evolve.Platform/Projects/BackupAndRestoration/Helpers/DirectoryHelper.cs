@@ -103,7 +103,7 @@ namespace BackupAndRestoration.Helpers
                         exception = new Exception(string.Format("Unable to delete directory '{0}' cause it contains non hidden files", dir));
                         return false;
                     }
-                    EPNetUtils.Helper.DirectoryHelper.ForceDeleteDirectory(dir, true);
+                    EPNetUtils.Helper.DirectoryHelper.ForceDeleteDirectory(dir, includeRoot);
                     deleted = true;
                 }
             }

@@ -52,6 +52,7 @@ namespace BackupAndRestoration.Helpers
             catch (Exception ex)
             {
                 Logger.Instance.WriteLog(typeof(FileHelper), LogLevel.ERROR, "Failed to copy. Exception={0}", ex.ToString());
+                throw;
             }
             finally
             {
@@ -120,8 +121,8 @@ namespace BackupAndRestoration.Helpers
 
         public static void Move(string sourceFile, string destinationFile, bool failIfDestinationExists)
         {
-            CopyUsingWinAPI(sourceFile, destinationFile, failIfDestinationExists);
-            EPNetUtils.Helper.FileHelper.DeleteFileUsingWinApi(sourceFile);
+            if (CopyUsingWinAPI(sourceFile, destinationFile, failIfDestinationExists))
+                EPNetUtils.Helper.FileHelper.DeleteFileUsingWinApi(sourceFile);
         }
 
         private static bool TryToCreateFolder(string folderPath)

@@ -47,6 +47,7 @@ namespace BackupAndRestoration.Listeners
                         db.Connection.BeginTransaction();
 
                         queueItems = ProcessQueue(db);
+                        db.Connection.CommitTransaction();
                     }
                     catch (Exception ex)
                     {
@@ -55,7 +56,6 @@ namespace BackupAndRestoration.Listeners
                     }
                     finally
                     {
-                        db.Connection.CommitTransaction();
                         QueueState.FlushStorageQueueEnd();
                     }
 

@@ -248,7 +248,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
 
                 foreach (DriveInfo d in allDrives)
                 {
-                    if (d.IsReady == true)
+                    if (d.IsReady == true && Directory.Exists(string.Format(@"{0}\SandBlastBackup", d.Name.TrimEnd('\\', '/'))))
                     {
                         double totalFreeSpaceGB = ByteConverter.ConvertBytes(d.TotalFreeSpace, MaintenanceEnumerations.FileSizes.GB);
                         if (totalFreeSpaceGB <= requestedSpaceForBackupGB)

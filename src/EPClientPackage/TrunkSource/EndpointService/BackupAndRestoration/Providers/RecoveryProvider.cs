@@ -173,11 +173,7 @@ namespace BackupAndRestoration.Providers
 
                                     string fileName = String.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(basePath), fileVersionCounter, Path.GetExtension(basePath));
 
-                                    recoveryFile.RestoreDestination = GetRestorePathByLocation(
-                                        recoveryFile.RequestLocation,
-                                        row["Org_FilePath"],
-                                        fileName,
-                                        recoveryFile);
+                                    recoveryFile.RestoreDestination = Path.Combine(Path.GetDirectoryName(basePath), fileName);
                                 }
 
                                 FileHelper.Copy(backupFullPath, recoveryFile.RestoreDestination, false, requiresImpersonation, true);
@@ -396,7 +392,7 @@ namespace BackupAndRestoration.Providers
                         Exception accessError;
                         bool requiresImpersonation;
                         EPNetUtils.Helper.AccessControlTypeResult isAccessGranted;
-                        isAccessGranted = EPNetUtils.Helper.FileSecurityHelper.HasWriteAccessToFolder(Path.GetDirectoryName(filePath), out requiresImpersonation, out smbShare, out servicesData, out accessError);
+                        isAccessGranted = EPNetUtils.Helper.FileSecurityHelper.HasWriteAccessToFolder(filePath, out requiresImpersonation, out smbShare, out servicesData, out accessError);
                         if (isAccessGranted == EPNetUtils.Helper.AccessControlTypeResult.Deny)
                         {
                             this.networkDirAccess[filePath] = RestoreEnumerations.DirectoryAccess.No;

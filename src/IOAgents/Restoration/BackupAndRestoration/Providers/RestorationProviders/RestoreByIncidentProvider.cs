@@ -70,7 +70,7 @@ namespace BackupAndRestoration.Providers
                                     Logger.Instance.WriteLog(GetType(), LogLevel.INFO, "Remediation file [{0}] not finish, Status=[{1}] Description=[{2}]", item.OriginalPath, remediateInfo.Status, remediateInfo.ErrorMessage);
                                     item.RemediationStatus = RemediationStatus.QuarantineFailed;
                                 }
-                                else
+                                else if (remediateInfo == null && item.RemediationStatus == RemediationStatus.NeedQuarantine)
                                 {
                                     Logger.Instance.WriteLog(GetType(), LogLevel.INFO, "Remediation file [{0}] not finish", item.OriginalPath);
                                     item.RemediationStatus = RemediationStatus.QuarantineInProgress;
