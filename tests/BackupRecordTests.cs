@@ -14,7 +14,7 @@ using Xunit;
 
 namespace BackupAndRestoration.Tests
 {
-    /// <summary>Start, policy, backup records and stop (jobs 1, 2, 3 and 11)</summary>
+    /// <summary>Start, policy, backup records and stop</summary>
     [Collection("Component")]
     public class BackupRecordTests
     {

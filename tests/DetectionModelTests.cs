@@ -9,7 +9,7 @@ using static BackupAndRestoration.Globals.Enumerations;
 
 namespace BackupAndRestoration.Tests
 {
-    /// <summary>Detection policy models (job 12)</summary>
+    /// <summary>Detection policy models</summary>
     public class DetectionModelTests
     {
         private static string Describe(RangRank<int> rank)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BackupAndRestoration.Tests
 {
-    /// <summary>Purge, consistency, statistics telemetry and unknown tasks through RunMaintenanceTask (jobs 4 to 7)</summary>
+    /// <summary>Purge, consistency, statistics telemetry and unknown tasks through RunMaintenanceTask</summary>
     [Collection("Component")]
     public class MaintenanceTaskTests
     {

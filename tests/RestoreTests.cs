@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BackupAndRestoration.Tests
 {
-    /// <summary>Restore by incident, by process and by operation ids (jobs 8 to 10)</summary>
+    /// <summary>Restore by incident, by process and by operation ids</summary>
     [Collection("Component")]
     public class RestoreTests
     {
