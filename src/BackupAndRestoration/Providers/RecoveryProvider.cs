@@ -202,16 +202,16 @@ namespace BackupAndRestoration.Providers
             this.OnUpdate(args);
         }
 
-        private bool hasReparsePoint(string path, bool checkParantDir)
+        private bool hasReparsePoint(string path, bool checkParentDir)
         {
             try
             {
-                return EPNetUtils.Helper.FileSecurity.ReparsePointHelper.Exists(path, checkParantDir);
+                return EPNetUtils.Helper.FileSecurity.ReparsePointHelper.Exists(path, checkParentDir);
             }
             catch (Exception ex)
             {
                 Logger.Instance.WriteLog(this.GetType(), EPNetUtils.Core.LogLevel.DEBUG, "Reparse point check failed for [{0}], checking attributes directly, Exception={1}", path, ex.ToString());
-                return hasReparsePointAttribute(path, checkParantDir);
+                return hasReparsePointAttribute(path, checkParentDir);
             }
         }
 

@@ -25,24 +25,24 @@ namespace BackupAndRestoration.Providers
 
         private bool disposed = false;
 
-        private string _incidenteId;
+        private string _incidentId;
 
         private bool _registerCallBack;
 
         private object _lockCallBack = new object();
 
-        public RemediateSyncProvider(string incidenteId) : this(incidenteId, true)
+        public RemediateSyncProvider(string incidentId) : this(incidentId, true)
         {            
         }
 
-        public RemediateSyncProvider(string incidenteId, bool registerCallBack)
+        public RemediateSyncProvider(string incidentId, bool registerCallBack)
         {
-            _incidenteId = incidenteId;
+            _incidentId = incidentId;
             _registerCallBack = registerCallBack;
 
             if (_registerCallBack)
             {
-                RemediationConnector.Instance.RegisterCallback(_incidenteId, RemediationCallback);
+                RemediationConnector.Instance.RegisterCallback(_incidentId, RemediationCallback);
             }
         }
 
@@ -53,7 +53,7 @@ namespace BackupAndRestoration.Providers
 
             foreach (var path in paths)
             {
-                long requestId = RemediationConnector.Instance.RemediateFile(path, _incidenteId, type);
+                long requestId = RemediationConnector.Instance.RemediateFile(path, _incidentId, type);
                 if (_registerCallBack && !_infoMapper.ContainsKey(requestId))
                 {
                     _infoMapper.TryAdd(requestId, path);
@@ -141,7 +141,7 @@ namespace BackupAndRestoration.Providers
 
                 if (_registerCallBack)
                 {
-                    RemediationConnector.Instance.UnRegisterCallback(_incidenteId);                    
+                    RemediationConnector.Instance.UnRegisterCallback(_incidentId);                    
                 }
 
                 if (_signalRemediateFiles != null)

@@ -30,9 +30,9 @@ namespace BackupAndRestoration.Providers
             RecoveryProvider recoveryProvider = new RecoveryProvider(this.Request);
             recoveryProvider.AutoIncrementPathOnCustomLocation = true;
 
-            List<RestorationFilesEntity> mamagedFiles = this.GetDataToRestore(this.Request.CorrelationId);
+            List<RestorationFilesEntity> managedFiles = this.GetDataToRestore(this.Request.CorrelationId);
 
-            var data = this.PrepereDataToRestore(mamagedFiles);
+            var data = this.PrepareDataToRestore(managedFiles);
 
             if (!Request.RestoreAllVersions)
             {
@@ -52,44 +52,37 @@ namespace BackupAndRestoration.Providers
 
         private List<RestorationFilesEntity> GetDataToRestore(string apid)
         {
-            try
+            string[] parts = apid.Split('_');
+
+            string processId = parts[0];
+            string processCreationTime = parts[1];
+
+            List<RestorationFilesEntity> data = new List<RestorationFilesEntity>();
+
+            using (var da = new BackupRestoreDataAccess())
             {
-                string[] parts = apid.Split('_');
-
-                string processId = parts[0];
-                string processCreationTime = parts[1];
-
-                List<RestorationFilesEntity> data = new List<RestorationFilesEntity>();
-
-                using (var da = new BackupRestoreDataAccess())
-                {
-                    foreach (NameValueCollection obj in da.Connection.ExecuteReader(
-                        DataLayer.DataAccessConstants.SQLCommands.GetBackedupFilesPerProcess, 
-                        new object[]
-                        {
-                            processCreationTime,
-                            processId
-                        }))
+                foreach (NameValueCollection obj in da.Connection.ExecuteReader(
+                    DataLayer.DataAccessConstants.SQLCommands.GetBackedupFilesPerProcess, 
+                    new object[]
                     {
-                        data.Add(new RestorationFilesEntity()
-                        {
-                            path = Path.Combine(
-                                obj["Path"],
-                                obj["Name"]),
-                            time = long.Parse(obj["BackupTime"])
-                        });
-                    }
+                        processCreationTime,
+                        processId
+                    }))
+                {
+                    data.Add(new RestorationFilesEntity()
+                    {
+                        path = Path.Combine(
+                            obj["Path"],
+                            obj["Name"]),
+                        time = long.Parse(obj["BackupTime"])
+                    });
                 }
+            }
 
-                return data;
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            return data;
         }
 
-        private List<RestorationEntity> PrepereDataToRestore(List<RestorationFilesEntity> list)
+        private List<RestorationEntity> PrepareDataToRestore(List<RestorationFilesEntity> list)
         {
             List<RestorationEntity> data = new List<RestorationEntity>(list.Count);
 

@@ -45,7 +45,7 @@ namespace BackupAndRestoration.Providers
 
             while (!files.IsEmpty)
             {
-                var data = PrepereDataToRestore(files.IterateChunk());
+                var data = PrepareDataToRestore(files.IterateChunk());
 
                 if (!Request.RestoreAllVersions)//filter only the recommended files
                     data.RemoveAll(item => !item.IsRecommended);
@@ -112,7 +112,7 @@ namespace BackupAndRestoration.Providers
             OnUpdate(eventArgs);
         }
 
-        private List<RestorationEntity> PrepereDataToRestore(List<RestorationFilesEntity> list)
+        private List<RestorationEntity> PrepareDataToRestore(List<RestorationFilesEntity> list)
         {
             List<RestorationEntity> result = new List<RestorationEntity>(list.Count);
 
@@ -142,18 +142,18 @@ namespace BackupAndRestoration.Providers
                     Logger.Instance.WriteLog(GetType(), LogLevel.DEBUG, "Query GetFilesToRestoreByTime = " + DataAccessConstants.SQLCommands.GetFilesToRestoreByTime, mdItem.time, origFileName, origFilePath);
                     var restoreEntities = new List<RestorationEntity>();
 
-                    foreach (var maintenance in db.Connection.ExecuteReader(DataAccessConstants.SQLCommands.GetFilesToRestoreByTime, mdItem.time, origFileName, origFilePath))
+                    foreach (var row in db.Connection.ExecuteReader(DataAccessConstants.SQLCommands.GetFilesToRestoreByTime, mdItem.time, origFileName, origFilePath))
                     {
                         restoreEntities.Add(new RestorationEntity
                         {
-                            BackupPath = System.IO.Path.Combine(maintenance["Bck_FilePath"], maintenance["Bck_FileName"]),
-                            BackupTime = long.Parse(maintenance["BackupTime"]),
-                            OperationRID = maintenance["RID"],
-                            OriginalPath = System.IO.Path.Combine(maintenance["Org_FilePath"], maintenance["Org_FileName"]),
+                            BackupPath = System.IO.Path.Combine(row["Bck_FilePath"], row["Bck_FileName"]),
+                            BackupTime = long.Parse(row["BackupTime"]),
+                            OperationRID = row["RID"],
+                            OriginalPath = System.IO.Path.Combine(row["Org_FilePath"], row["Org_FileName"]),
                             IsPathFixByUserMode = isPathFix,
                             PathBeforeFixInUserMode = isPathFix ? pathBeforeFix : "",
-                            BackupReason = (CpbBackupReason)Enum.Parse(typeof(CpbBackupReason), maintenance["BackupReason"]),
-                            AlternatePath = maintenance["Org_AlternatePath"]
+                            BackupReason = (CpbBackupReason)Enum.Parse(typeof(CpbBackupReason), row["BackupReason"]),
+                            AlternatePath = row["Org_AlternatePath"]
                         });
                     }
 

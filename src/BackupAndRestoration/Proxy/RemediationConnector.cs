@@ -92,30 +92,30 @@ namespace BackupAndRestoration.Proxy
             }
         }
 
-        public bool RegisterCallback(string incidenteId, RemediationCallback callback)
+        public bool RegisterCallback(string incidentId, RemediationCallback callback)
         {
-            return _callbacksTrack.TryAdd(incidenteId, callback);                                    
+            return _callbacksTrack.TryAdd(incidentId, callback);                                    
         }
 
-        public bool UnRegisterCallback(string incidenteId)
+        public bool UnRegisterCallback(string incidentId)
         {
             RemediationCallback c;
-            return _callbacksTrack.TryRemove(incidenteId, out c);
+            return _callbacksTrack.TryRemove(incidentId, out c);
         }
 
-        public long RemediateFile(string path, string incidenteId, RemediationType type)
+        public long RemediateFile(string path, string incidentId, RemediationType type)
         {
             if (!IsInit)
                 return -1;
 
             long requestId;
-            if (_callbacksTrack.ContainsKey(incidenteId))
+            if (_callbacksTrack.ContainsKey(incidentId))
             {
-                requestId = _proxy.RemediateFile(path, type, incidenteId, true, RemediationCallback);
+                requestId = _proxy.RemediateFile(path, type, incidentId, true, RemediationCallback);
             }
             else
             {
-                requestId = _proxy.RemediateFile(path, type, incidenteId, true, null);
+                requestId = _proxy.RemediateFile(path, type, incidentId, true, null);
             }            
 
             return requestId;
