@@ -6,7 +6,7 @@ namespace BackupAndRestoration.Extensions
 {
     public static class StringExtension
     {
-        private static DateTime dtPermanent = new DateTime(1970, 1, 1);
+        private static DateTime unixEpoch = new DateTime(1970, 1, 1);
 
         public static string GetDirectoryName(this string s)
         {
@@ -18,7 +18,7 @@ namespace BackupAndRestoration.Extensions
             return System.IO.Path.GetFileName(s);
         }
 
-        public static string GetFileExtenssion(this string s, bool removePeriod = false)
+        public static string GetFileExtension(this string s, bool removePeriod = false)
         {
             var ret = System.IO.Path.GetExtension(s);
             if (removePeriod) ret = ret.Replace(".", String.Empty);
@@ -27,8 +27,7 @@ namespace BackupAndRestoration.Extensions
 
         public static string ReplaceCaseInsensitive(this string s, string search, string replacement)
         {
-            string result = Regex.Replace(s, Regex.Escape(search), replacement.Replace("$", "$$"), RegexOptions.IgnoreCase);
-            return result;
+            return Regex.Replace(s, Regex.Escape(search), replacement.Replace("$", "$$"), RegexOptions.IgnoreCase);
         }
 
 

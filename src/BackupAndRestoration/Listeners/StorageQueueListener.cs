@@ -88,9 +88,9 @@ namespace BackupAndRestoration.Listeners
 
                 int backupFileNameID = db.Connection.ExecuteScalar<int>(DataAccessConstants.SQLCommands.InsertFileRecord, backupEntity.BackupFileName, backupFileDirID);
 
-                int backupProcessID = db.Connection.ExecuteScalar<int>(DataAccessConstants.SQLCommands.SelectProcessRecord, backupEntity.ProcessID, backupEntity.ProccessPath, backupEntity.ProcessCreationTimeStamp);
+                int backupProcessID = db.Connection.ExecuteScalar<int>(DataAccessConstants.SQLCommands.SelectProcessRecord, backupEntity.ProcessID, backupEntity.ProcessPath, backupEntity.ProcessCreationTimeStamp);
                 if (backupProcessID == 0)
-                    backupProcessID = db.Connection.ExecuteScalar<int>(DataAccessConstants.SQLCommands.InsertProcessRecord, backupEntity.ProcessID, backupEntity.ProccessPath, backupEntity.ProcessCreationTimeStamp);
+                    backupProcessID = db.Connection.ExecuteScalar<int>(DataAccessConstants.SQLCommands.InsertProcessRecord, backupEntity.ProcessID, backupEntity.ProcessPath, backupEntity.ProcessCreationTimeStamp);
 
                 int rowchanged = db.Connection.Execute(DataAccessConstants.SQLCommands.InsertOperationsRecord, originalFileID, backupEntity.BackupTimeStamp, backupFileNameID, (int)backupEntity.BackupReason, backupProcessID, backupEntity.FileSize);
                 if (rowchanged == 1)

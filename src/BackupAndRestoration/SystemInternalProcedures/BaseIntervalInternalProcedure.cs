@@ -63,12 +63,12 @@ namespace BackupAndRestoration.SystemInternalProcedures
         {
             using (var db = new BackupRestoreDataAccess())
             {
-                int rowChanged = db.Connection.Execute(DataAccessConstants.SQLCommands.UpdateSystemInternalProcedures, EpochConverter.ConvertDateTimeToLong(dt), (int)status, (int)InternalProceduresType);
+                db.Connection.Execute(DataAccessConstants.SQLCommands.UpdateSystemInternalProcedures, EpochConverter.ConvertDateTimeToLong(dt), (int)status, (int)InternalProceduresType);
             }
         }
         protected void SetTimerNextInvoke(double dueTime)
         {
-            Logger.Instance.WriteLog(GetType(), LogLevel.INFO, "{0} is init to run in next {1}", InternalProceduresType, dueTime.GetReadbleTimeFromMS());
+            Logger.Instance.WriteLog(GetType(), LogLevel.INFO, "{0} is init to run in next {1}", InternalProceduresType, dueTime.GetReadableTimeFromMS());
             
             if (_timer == null)
                 _timer = new Timer(BaseProcess, null, (long)dueTime, Timeout.Infinite);
@@ -76,7 +76,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
                 _timer.Change((long)dueTime, Timeout.Infinite);
         }
 
-        protected string StopDiagnosticsGetReadbleTime { get { return StopDiagnosticsGetMS.GetReadbleTimeFromMS(); } }
+        protected string StopDiagnosticsGetReadbleTime { get { return StopDiagnosticsGetMS.GetReadableTimeFromMS(); } }
         protected void RestartDiagnostics() { sw.Restart(); }
         protected double StopDiagnosticsGetMS { get { sw.Stop(); return sw.Elapsed.TotalMilliseconds; } }
         private Stopwatch sw = new Stopwatch();

@@ -37,7 +37,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
 
         public override bool Process(object state)
         {
-            var consistencyExceptionsData = new List<FileMetaData>();
+            var deletionCandidates = new List<FileMetaData>();
 
             Logger.Instance.WriteLog(typeof(ConsistencyProcedure), LogLevel.DEBUG, "ConsistencyProcedure step 1 is start");
             foreach (var driverDetails in DriverInfoHelper.drivers())
@@ -50,7 +50,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
                 }
                 else
                 {
-                    var fileArchiveAndNewWillBeDeleted =
+                    var candidateCutoffTime =
                         DateTime.Now.AddMinutes(-60);
 
                     var dirInfo = new DirectoryInfo(dirInDriver);
@@ -58,21 +58,21 @@ namespace BackupAndRestoration.SystemInternalProcedures
                     var files = dirInfo.EnumerateFiles("*", SearchOption.TopDirectoryOnly);
                     foreach (var file in files)
                     {
-                        if (file.CreationTime >= fileArchiveAndNewWillBeDeleted)
+                        if (file.CreationTime >= candidateCutoffTime)
                             continue;
 
                         var metaData = new FileMetaData() { name = file.Name, dir = dirInDriver };
-                        consistencyExceptionsData.Add(metaData);
+                        deletionCandidates.Add(metaData);
                     }
                 }
             }
 
             Logger.Instance.WriteLog(typeof(ConsistencyProcedure), LogLevel.DEBUG,
-                "ConsistencyProcedure step 1 has finished (get candidates files for deletion from file system), total files found: {0}", consistencyExceptionsData.Count);
+                "ConsistencyProcedure step 1 has finished (get candidates files for deletion from file system), total files found: {0}", deletionCandidates.Count);
 
             var notExist = new List<FileMetaData>();
             
-            if (consistencyExceptionsData.Count > 0) 
+            if (deletionCandidates.Count > 0) 
             {
                 IEnumerable<NameValueCollection> dbData = null;
                 using (var sql = new BackupRestoreDataAccess())
@@ -85,7 +85,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
                     fromDbSet.Add(row["FileName"]);
                 }
 
-                foreach (var candidate in consistencyExceptionsData)
+                foreach (var candidate in deletionCandidates)
                 {
                     if (!fromDbSet.Contains(candidate.name))
                     {

@@ -82,10 +82,10 @@ namespace BackupAndRestoration.SystemInternalProcedures
                             "" // ClientID.
                         );
                     }
-                    catch (Exception msg)
+                    catch (Exception ex)
                     {
                         result = false;
-                        Logger.Instance.WriteLog(GetType(), LogLevel.DEBUG, "Telemetry post failed. Error is " + msg.Message);
+                        Logger.Instance.WriteLog(GetType(), LogLevel.DEBUG, "Telemetry post failed. Error is " + ex.Message);
                     }
                 }
                 Logger.Instance.WriteLog(typeof(PurgeProcedure), LogLevel.DEBUG, "PurgeProcedure has finished, total rows scaned: {0} , total rows deleted: {1}", totalItems, totalItemsDeleted);

@@ -46,15 +46,15 @@ namespace BackupAndRestoration.SystemInternalProcedures
             using (var sql = new BackupRestoreDataAccess())
             {
                 totalDbFileSize = sql.Connection.ExecuteScalar<Int64>(DataAccessConstants.SQLCommands.GetCurrentTotalFileSize);
-                var totalPurgeFileSize = sql.Connection.ExecuteScalar<Int64>(DataAccessConstants.SQLCommands.GetSystemInternalProceduresLastTimeActivated, 2);
+                var lastTelemetryTime = sql.Connection.ExecuteScalar<Int64>(DataAccessConstants.SQLCommands.GetSystemInternalProceduresLastTimeActivated, (int)MaintenanceEnumerations.SystemInternalProcedures.TelemetryProcedure);
 
-                var rows = sql.Connection.ExecuteReader(DataAccessConstants.SQLCommands.GetDifferentProcessPaths , totalPurgeFileSize);
+                var rows = sql.Connection.ExecuteReader(DataAccessConstants.SQLCommands.GetDifferentProcessPaths , lastTelemetryTime);
                 foreach (var row in rows)
                 {
-                    var timestamp = row["ProcessPath"];
-                    var indexes = sql.Connection.ExecuteReader(DataAccessConstants.SQLCommands.GetFilesIndexAndSizePerProcess, timestamp);
+                    var processPath = row["ProcessPath"];
+                    var indexes = sql.Connection.ExecuteReader(DataAccessConstants.SQLCommands.GetFilesIndexAndSizePerProcess, processPath);
 
-                    sb.Append(timestamp);
+                    sb.Append(processPath);
                     sb.Append(": ");
                     sb.Append(GetFileExtensionsInfo(indexes));
                     sb.Append(" ");
@@ -115,7 +115,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
             foreach (var row in rows)
             {
                 string name = row["Name"];
-                string extension = name.GetFileExtenssion(false);
+                string extension = name.GetFileExtension(false);
                 var data = dict.ContainsKey(extension) ? dict[extension] : new FileExtensionData();
 
                 data.Count += 1;

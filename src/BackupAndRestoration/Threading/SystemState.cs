@@ -14,7 +14,7 @@ namespace BackupAndRestoration.Threading
         public static event FlushDelegate FlushSystemEvent;
 
         public delegate void StopSystemDelegate();
-        public static event StopSystemDelegate StopSysteEvent;
+        public static event StopSystemDelegate StopSystemEvent;
 
         #region Public methods
         public static void Stop()
@@ -23,9 +23,9 @@ namespace BackupAndRestoration.Threading
 
             try
             {
-                if (StopSysteEvent != null)
+                if (StopSystemEvent != null)
                 {
-                    StopSysteEvent();//call all subscribers to actively stop
+                    StopSystemEvent();//call all subscribers to actively stop
                 }
             }
             catch (Exception ex)
