@@ -81,7 +81,7 @@ namespace BackupAndRestoration
             //Set maintenance callback
             MaintenanceTasksBroker.Instance.SetCallback(invokeCallback);
 
-            //Activate fileName Queue
+            //Activate file Queue
             Logger.Instance.WriteLog(_classType, EPNetUtils.Core.LogLevel.Debug, "Backup Threads is Invoked");
             RawDataQueueListener rawDataQueueListener = new RawDataQueueListener();
             Thread rawDataQueueListenerThread = new Thread(new ThreadStart(rawDataQueueListener.QueueListenerRoutine));
@@ -132,12 +132,12 @@ namespace BackupAndRestoration
             using (BufferConverter converter = new BufferConverter())
             {
 
-                string backupFieldNameWithoutExtention = converter.Convert(processId, backupReason, backupName, originalName, processPath, backupTime, processCreationTime);
+                string backupRecord = converter.Convert(processId, backupReason, backupName, originalName, processPath, backupTime, processCreationTime);
 
-                //Add backup fileName to queue
-                RawDataQueue.Instance.Enqueue(backupFieldNameWithoutExtention);
+                //Add backup file to queue
+                RawDataQueue.Instance.Enqueue(backupRecord);
 
-                //Signal fileName Queue 
+                //Signal file Queue 
                 SignalEvents.SignalRawDataQueue.Set();
             }
             TelemetryData.IncrementDriverCalls();

@@ -63,7 +63,7 @@ namespace BackupAndRestoration
         /// </summary>
         /// <param name="fileExtension">File extension that may be backup</param>
         /// <param name="maxSizeMB">Maximum size for specific file extension that should be backup</param>
-        /// <param name="ignoreAssociatedApps">Boolean flag that indicates if this specific file timbre should be backup associated files</param>
+        /// <param name="ignoreAssociatedApps">Boolean flag that indicates if this specific file type should be backup associated files</param>
         public void SetFileTypeExtensionsPolicy(string fileExtension, long maxSizeMB, bool ignoreAssociatedApps)
         {
             Logger.Instance.WriteLog(typeof(ISetPolicy), EPNetUtils.Core.LogLevel.Verbose, string.Format("SetFileTypeExtensionsPolicy is called, parameters: fileExtension={0}, maxSizeMB={1}, ignoreAssociatedApps={2}",

@@ -22,7 +22,7 @@ namespace BackupAndRestoration.Converters
             BackupReason = 4,
             ProcessID = 5,
             ProcessCreationTimeStamp = 6,
-            ProccessPath = 7
+            ProcessPath = 7
         }
 
         private string[] _separatorRecords;
@@ -83,15 +83,15 @@ namespace BackupAndRestoration.Converters
                     
                     if (colNum > (int)ColumnIndex.OriginalPath && res[(int)ColumnIndex.OriginalPath] != null)
                     {
-                        string userMode = null;
-                        entity.OriginalPath = DriverInfoHelper.ReplaceVolumeWithLtrDriver(res[(int)ColumnIndex.OriginalPath].GetDirectoryName(), out userMode);
+                        string driveLetter = null;
+                        entity.OriginalPath = DriverInfoHelper.ReplaceVolumeWithLtrDriver(res[(int)ColumnIndex.OriginalPath].GetDirectoryName(), out driveLetter);
                         entity.AlternatePath = UNCHelper.NormalizeNtPathToLocalPath(res[(int)ColumnIndex.OriginalPath].GetDirectoryName());
 
                         entity.OriginalFileName = res[(int)ColumnIndex.OriginalPath].GetFileName();
 
-                        if (userMode != null)
+                        if (driveLetter != null)
                         {
-                            entity.BackupPath = string.Format(@"{0}\SandBlastBackup", userMode);
+                            entity.BackupPath = string.Format(@"{0}\SandBlastBackup", driveLetter);
                         }
                     }
                     
@@ -112,9 +112,9 @@ namespace BackupAndRestoration.Converters
                         entity.ProcessCreationTimeStamp = pcts;
                     }
 
-                    if (colNum > (int)ColumnIndex.ProccessPath && res[(int)ColumnIndex.ProccessPath] != null)
+                    if (colNum > (int)ColumnIndex.ProcessPath && res[(int)ColumnIndex.ProcessPath] != null)
                     {
-                        entity.ProccessPath = res[(int)ColumnIndex.ProccessPath];
+                        entity.ProcessPath = res[(int)ColumnIndex.ProcessPath];
                     }
 
                     Logger.Instance.WriteLog(this.GetType(), LogLevel.DO_DEBUG, "Convert buffer is called, record: {0}", entity.ToString());

@@ -175,7 +175,7 @@ namespace BackupAndRestoration.DataLayer
             #endregion
             public static readonly string UpdateSystemInternalProcedures = "UPDATE SystemInternalProcedures SET ProcedureLastTimeActivated = {0}, LastActivatedStatus={1} WHERE ProcedureID = {2};";
 
-            #region get botKie operations
+            #region get operations
             public static readonly string GetOperationsByRIDs = "SELECT * FROM Operations Where RID IN ({0});";
             public static readonly string GetOriginalFilesDataByRIDs = "SELECT * FROM ViewAllOriginalFiles Where OriginalPathRID IN ({0});";
             public static readonly string GetBackupFilesDataByRIDs = "SELECT * FROM ViewAllBackupFiles Where BackupPathRID IN ({0});";
@@ -332,7 +332,7 @@ namespace BackupAndRestoration.DataLayer
                                         select row[e];
 
                         var rowValArr = rowValues.ToArray();
-                        int result = connection.ExecuteScalar<int>(item.Statements.InsertQuery, rowValArr);
+                        connection.ExecuteScalar<int>(item.Statements.InsertQuery, rowValArr);
                     }
 
                     item.Rows.Clear();

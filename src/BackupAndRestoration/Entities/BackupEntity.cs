@@ -20,8 +20,7 @@ namespace BackupAndRestoration.Entities
                     var fullPath = Path.Combine(BackupPath, BackupFileName);
                     if(File.Exists(fullPath))
                     {
-                        var info = new FileInfo(fullPath);
-                        _fileSize = info.Length;
+                        _fileSize = new FileInfo(fullPath).Length;
                     }
                 }
 
@@ -49,14 +48,14 @@ namespace BackupAndRestoration.Entities
 
         public long ProcessCreationTimeStamp { get; set; }
 
-        public string ProccessPath { get; set; }
+        public string ProcessPath { get; set; }
 
         private long _fileSize;
 
         public override string ToString()
         {
             return string.Format("BackupFileName:[{0}], OriginalPath:[{1}], OriginalFileName:[{2}], BackupReason:[{3}], ProcessID:[{4}], ProcessCreationTimeStamp:[{5}], ProccessPath:[{6}]",
-                BackupFileName, OriginalPath,OriginalFileName, BackupReason, ProcessID, ProcessCreationTimeStamp, ProccessPath);
+                BackupFileName, OriginalPath,OriginalFileName, BackupReason, ProcessID, ProcessCreationTimeStamp, ProcessPath);
         }
     }
 }

@@ -115,7 +115,7 @@ namespace BackupAndRestoration.Entities
 
                 if (string.IsNullOrEmpty(OriginalPath))
                     return false;
-                var fileExtension = OriginalPath.GetFileExtenssion();
+                var fileExtension = OriginalPath.GetFileExtension();
                 var directory = PathHelper.GetDirectoryName(OriginalPath);
 
                 if (!BackupAndRestorationPolicy.Instance.BackupFileTypeExtensions.ContainsKey(fileExtension))

@@ -70,11 +70,11 @@ namespace BackupAndRestoration.Helpers
 
       public static class EpochConverter
       {
-            static DateTime dtPermanent = new DateTime(1970, 1, 1);
+            static DateTime unixEpoch = new DateTime(1970, 1, 1);
             public static long ConvertHexToLong(string s)
             {
                 DateTime dt = ConvertHexReadableDate(s);
-                return Convert.ToInt64(Math.Floor((dt - dtPermanent).TotalMilliseconds));
+                return Convert.ToInt64(Math.Floor((dt - unixEpoch).TotalMilliseconds));
             }
 
             public static DateTime ConvertHexReadableDate(string s)
@@ -90,12 +90,12 @@ namespace BackupAndRestoration.Helpers
 
             public static long ConvertDateTimeToLong(DateTime dt)
             {
-                return Convert.ToInt64(Math.Floor((dt.ToUniversalTime() - dtPermanent).TotalMilliseconds));
+                return Convert.ToInt64(Math.Floor((dt.ToUniversalTime() - unixEpoch).TotalMilliseconds));
             }
 
             public static DateTime ConvertLongToDateTime(long l)
             {
-                return dtPermanent.AddMilliseconds(l);
+                return unixEpoch.AddMilliseconds(l);
             }
       }
 }

@@ -41,9 +41,9 @@ namespace BackupAndRestoration.Helpers
         private Dictionary<string, string> GetUserEnvironmentVariables()
         {
             Dictionary<string, string> userVars = null;
-            using (ImpersonatorHelper hilper = new ImpersonatorHelper())
+            using (ImpersonatorHelper helper = new ImpersonatorHelper())
             {
-                if (!hilper.IsImpersonated)
+                if (!helper.IsImpersonated)
                     throw new Exception("Unable to impersonate");
 
                 using (WindowsIdentity windowsID = WindowsIdentity.GetCurrent(true))

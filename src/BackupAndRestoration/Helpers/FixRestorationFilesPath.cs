@@ -19,7 +19,7 @@ namespace BackupAndRestoration.Helpers
         {
             bool retVal = false;
             fixPath = null;
-            if (_fixType.HasFlag(RestoreEnumerations.RestorationFilesPathsFix.UNCPath) && UNCHelper.IsNPathToEscape(path))
+            if (_fixType.HasFlag(RestoreEnumerations.RestorationFilesPathsFix.UNCPath) && UNCHelper.IsNtPathToEscape(path))
                 retVal |= FixUNC(path, out fixPath);
 
             return retVal;

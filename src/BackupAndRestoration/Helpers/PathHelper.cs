@@ -100,11 +100,11 @@ namespace BackupAndRestoration.Helpers
             if (Directory.Exists(retVal))
                 return null;
 
-            bool exit = true;
-            while (exit)
+            bool parentMissing = true;
+            while (parentMissing)
             {
                 var parentInfo = Directory.GetParent(retVal);
-                exit = parentInfo != null && (!Directory.Exists(retVal) && !parentInfo.Exists);
+                parentMissing = parentInfo != null && (!Directory.Exists(retVal) && !parentInfo.Exists);
                 if (parentInfo != null && !parentInfo.Exists)
                     retVal = parentInfo.ToString();
             }

@@ -25,7 +25,7 @@ namespace BackupAndRestoration.Helpers
         /// <summary>
         /// Is the path an NT path under the MUP device (a network path as the driver reports it) that needs a local form
         /// </summary>
-        public static bool IsNPathToEscape(string path)
+        public static bool IsNtPathToEscape(string path)
         {
             return !string.IsNullOrEmpty(path) && path.StartsWith(MupPrefix, StringComparison.OrdinalIgnoreCase);
         }

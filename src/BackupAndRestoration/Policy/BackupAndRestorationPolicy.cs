@@ -179,7 +179,7 @@ namespace BackupAndRestoration.Policy
     #region BackupAndRestorationPolicy Helper Classes
 
     /// <summary>
-    /// Class that describes for specific fileName timbre specific backuo attributes from policy
+    /// Class that describes for specific file type specific backup attributes from policy
     /// </summary>
     public class BackupFileTypeAttributes
     {
@@ -228,7 +228,7 @@ namespace BackupAndRestoration.Policy
     }
 
     /// <summary>
-    /// Class that describes fileName location that should be skipping for backup procedure
+    /// Class that describes file location that should be skipping for backup procedure
     /// </summary>
     public class FolderExclusion
     {

@@ -25,16 +25,16 @@ namespace BackupAndRestoration.Entities.Policy
             {
                 string pathName = Path.GetDirectoryName(item);
                 string extName = Path.GetFileName(item);
-                Extension extenstion;
-                if (!Enum.TryParse<Extension>(extName, true, out extenstion)) continue;
+                Extension extension;
+                if (!Enum.TryParse<Extension>(extName, true, out extension)) continue;
 
                 if (PolicyExtensionsPerPath.ContainsKey(pathName))
                 {
-                    PolicyExtensionsPerPath[pathName].Add(extenstion);
+                    PolicyExtensionsPerPath[pathName].Add(extension);
                 }
                 else
                 {
-                    PolicyExtensionsPerPath.Add(pathName, new List<Extension>() { extenstion });
+                    PolicyExtensionsPerPath.Add(pathName, new List<Extension>() { extension });
                 }
             }
         }

@@ -12,10 +12,10 @@ namespace BackupAndRestoration.Entities.Policy
         public ModifiedSpecificFileTypePolicy(int maxValue, DetectionMode mode) 
             : base(maxValue, mode)
         {
-            Extenssions = new List<string>();
+            Extensions = new List<string>();
         }
 
-        public List<string> Extenssions { get; set; }
+        public List<string> Extensions { get; set; }
 
         protected override void SetDefaultRangeRanks()
         {
