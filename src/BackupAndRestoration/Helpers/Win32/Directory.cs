@@ -25,21 +25,21 @@ namespace BackupAndRestoration.Helpers.Win32
             paths.AddRange(directory.Split(new char[] { cslash }, StringSplitOptions.RemoveEmptyEntries));
 
             var newDirTemp = slash + slash + "?" + slash;
-            int pathCound;
+            int pathIndex;
             if (isUnc)
             {
                 newDirTemp += "UNC" + slash + paths[2] + slash;
-                pathCound = 3;
+                pathIndex = 3;
             }
             else
             {
                 newDirTemp += paths[1] + slash;
-                pathCound = 2;
+                pathIndex = 2;
             }
 
-            while (pathCound < paths.Count)
+            while (pathIndex < paths.Count)
             {
-                newDirTemp += paths[pathCound] + slash;
+                newDirTemp += paths[pathIndex] + slash;
 
                 if (!Exists(newDirTemp))
                 {
@@ -50,7 +50,7 @@ namespace BackupAndRestoration.Helpers.Win32
                         throw new Win32Exception(lastWin32Err);
                     }
                 }
-                pathCound++;
+                pathIndex++;
             }
         }
 
