@@ -76,7 +76,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
                 _timer.Change((long)dueTime, Timeout.Infinite);
         }
 
-        protected string StopDiagnosticsGetReadbleTime { get { return StopDiagnosticsGetMS.GetReadableTimeFromMS(); } }
+        protected string StopDiagnosticsGetReadableTime { get { return StopDiagnosticsGetMS.GetReadableTimeFromMS(); } }
         protected void RestartDiagnostics() { sw.Restart(); }
         protected double StopDiagnosticsGetMS { get { sw.Stop(); return sw.Elapsed.TotalMilliseconds; } }
         private Stopwatch sw = new Stopwatch();
