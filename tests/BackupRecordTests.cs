@@ -76,6 +76,23 @@ namespace BackupAndRestoration.Tests
         }
 
         [Fact]
+        public void RecordsOfAFailedFlushBeforeTheFailingOneAreStoredByTheNextFlush()
+        {
+            long totalBefore = PurgeData.Instance.FilesSize;
+            long now = ComponentFixture.Now;
+            _host.Backup(_host.Original("rollback/a.docx", "now"), new string('a', 100), 111, now, now);
+            // a name that the insert cannot take: the flush fails there and is rolled back
+            _host.Backup(_host.Original("rollback/b\"c.docx", "now"), new string('b', 100), 111, now, now + 1);
+            _host.Backup(_host.Original("rollback/d.docx", "now"), new string('d', 100), 111, now, now + 2);
+            _host.Store(3);
+
+            _host.Store(2);
+
+            Assert.Equal(new[] { "a.docx", "d.docx" }, _host.Query(OperationsSql("rollback")).Select(row => row["Name"]));
+            Assert.Equal(200, PurgeData.Instance.FilesSize - totalBefore);
+        }
+
+        [Fact]
         public void NothingIsStoredWhileThePolicyIsDisabled()
         {
             _host.Policy.SetBasicPolicy(false, 1.0, 60, null, false);

@@ -10,6 +10,7 @@ using BackupAndRestoration.Helpers;
 using BackupAndRestoration.Interfaces;
 using BackupAndRestoration.Policy;
 using BackupAndRestoration.Queues;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,6 +33,11 @@ namespace BackupAndRestoration.Tests
             Environment.CurrentDirectory = WorkDir;
             BackupDir = Path.Combine(WorkDir, "\\SandBlastBackup");
             Directory.CreateDirectory(BackupDir);
+            // the agent's installer names the remediation service's folder (Mono keeps HKLM in /etc/mono/registry)
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WeldeVel\Endpoint Security\Remediation"))
+            {
+                key.SetValue("InstallDir", WorkDir);
+            }
 
             Component = new InvokeBackupAndRestoration();
             Policy = new SetPolicy();

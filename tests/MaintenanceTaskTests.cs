@@ -26,26 +26,43 @@ namespace BackupAndRestoration.Tests
             long twoHoursAgo = EpochConverter.ConvertDateTimeToLong(DateTime.Now.AddHours(-2));
             string original = _host.Original("purge/p.docx", "now");
             string[] backups = Enumerable.Range(0, 3)
-                .Select(i => _host.Backup(original, new string('p', 200), 500 + i, twoHoursAgo - 1000, twoHoursAgo + i, "/opt/purge" + i + ".exe"))
+                .Select(i => _host.Backup(original, new string('p', 200 + i), 500 + i, twoHoursAgo - 1000, twoHoursAgo + i, "/opt/purge" + i + ".exe"))
                 .ToArray();
             _host.Store(3);
+            // a backup file that is gone already: its row and its size are purged all the same
+            File.Delete(backups[0]);
             int purgePosts = EPTelemetry.Instance.Posts.Count(post => post.Contains("BackupDBPurge"));
+            long totalBefore = PurgeData.Instance.FilesSize;
+            string telemetryLog = Path.Combine(_host.WorkDir, "Telemetry.log");
 
             _host.Enable(0.000000001, 60);
             try
             {
                 Assert.Equal("Succeeded", _host.RunTask(41, "Off", "PurgeBackupFolder", "Idle")[2]);
+                Assert.Equal(200 + 201 + 202, totalBefore - PurgeData.Instance.FilesSize);
+
+                // a telemetry post that fails does not fail the purge that was done
+                _host.Backup(original, new string('q', 200), 503, twoHoursAgo - 1000, twoHoursAgo + 3, "/opt/purge3.exe");
+                _host.Store(1);
+                File.Move(telemetryLog, telemetryLog + ".kept");
+                Directory.CreateDirectory(telemetryLog);
+                Assert.Equal("Succeeded", _host.RunTask(42, "Off", "PurgeBackupFolder", "Idle")[2]);
             }
             finally
             {
                 _host.Enable(1.0, 60);
+                if (Directory.Exists(telemetryLog))
+                {
+                    Directory.Delete(telemetryLog);
+                    File.Move(telemetryLog + ".kept", telemetryLog);
+                }
             }
 
             Assert.All(backups, backup => Assert.False(File.Exists(backup)));
-            // the rows before the last purged operation go, with the rows of their backup files and processes
+            // the purged operations' rows go, with the rows of their backup files and processes
             string names = string.Join("','", backups.Select(Path.GetFileName));
-            Assert.Equal(new[] { Path.GetFileName(backups[2]) }, _host.Query("SELECT Name FROM File WHERE Name IN ('" + names + "')").Select(row => row["Name"]));
-            Assert.Equal(new[] { "/opt/purge2.exe" }, _host.Query("SELECT ProcessPath FROM Process WHERE ProcessPath LIKE '/opt/purge%'").Select(row => row["ProcessPath"]));
+            Assert.Empty(_host.Query("SELECT Name FROM File WHERE Name IN ('" + names + "')"));
+            Assert.Empty(_host.Query("SELECT ProcessPath FROM Process WHERE ProcessPath LIKE '/opt/purge%'"));
             Assert.Equal(purgePosts + 1, EPTelemetry.Instance.Posts.Count(post => post.Contains("BackupDBPurge")));
         }
 
@@ -85,7 +102,9 @@ namespace BackupAndRestoration.Tests
             _host.Backup(_host.Original("statistics/a.docx", "now"), new string('a', 200), 701, now, now, first);
             _host.Backup(_host.Original("statistics/b.xlsx", "now"), new string('b', 300), 702, now, now, second);
             _host.Backup(_host.Original("statistics/c.docx", "now"), new string('c', 400), 701, now, now, first);
-            ComponentFixture.WaitFor(() => RawDataQueue.Instance.IsEmpty && StorageQueue.Instance.Count >= 3, "records queued for storage");
+            // files of 100 bytes or less stay out of the statistics
+            _host.Backup(_host.Original("statistics/d.docx", "now"), new string('d', 50), 701, now, now, first);
+            ComponentFixture.WaitFor(() => RawDataQueue.Instance.IsEmpty && StorageQueue.Instance.Count >= 4, "records queued for storage");
 
             // the task flushes the queued records itself
             Assert.Equal("Succeeded", _host.RunTask(61, "Off", "BackupStatisticsTelemetry", "Idle")[2]);

@@ -55,8 +55,10 @@ namespace BackupAndRestoration.Tests
             _host.Store(2);
             string incident = NewIncident((a, now), (b, now + 1));
             string target = Path.Combine(_host.WorkDir, "incident-target");
+            // the UI may name the location with environment variables
+            Environment.SetEnvironmentVariable("BAR_TEST_FOLDER", _host.WorkDir);
 
-            _host.Blade.RestoreByIncidentId(incident, false, target, false, "UI");
+            _host.Blade.RestoreByIncidentId(incident, false, "%BAR_TEST_FOLDER%/incident-target", false, "UI");
 
             Assert.All(Items(_host.WaitRestore(incident)), item => Assert.Equal(1, (int)item["RestoreStatus"]));
             Assert.Equal("backup of a", File.ReadAllText(Path.Combine(RestoredFolder(target, "incident"), "a.docx")));
@@ -115,6 +117,25 @@ namespace BackupAndRestoration.Tests
             provider.ProcessRequest();
 
             Assert.Equal(RestoreEnumerations.RestoreItemStatus.GeneralError, ((System.Collections.Generic.List<RestorationEntity>)finished.Data).Single().RestoreStatus);
+        }
+
+        [Fact]
+        public void InPlaceRestoreBesideAnOriginalLeftInPlaceTakesTheNextFreeName()
+        {
+            long now = ComponentFixture.Now;
+            string a = _host.Original("left/a.docx", "encrypted");
+            string folder = Path.GetDirectoryName(a);
+            File.WriteAllText(Path.Combine(folder, "a (Restored1).docx"), "an earlier restore");
+            _host.Backup(a, "backup of a", 909, now, now);
+            _host.Store(1);
+            string rid = _host.Query("SELECT RID FROM ViewAllOriginalFiles WHERE Org_FilePath = '" + folder + "'").Single()["RID"];
+            var item = new RestorationEntity(rid) { RemediationStatus = RestoreEnumerations.RemediationStatus.QuarantineFailed };
+
+            new RecoveryProvider(new RecoveryRequestEntity("left")).RecoveryAndUpdateEntities(new System.Collections.Generic.List<RestorationEntity> { item });
+
+            Assert.Equal(Path.Combine(folder, "a (Restored2).docx"), item.RestoreDestination);
+            Assert.Equal("backup of a", File.ReadAllText(item.RestoreDestination));
+            Assert.Equal("encrypted", File.ReadAllText(a));
         }
 
         [Fact]

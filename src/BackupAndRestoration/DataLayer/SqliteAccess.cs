@@ -199,7 +199,7 @@ namespace BackupAndRestoration.DataLayer
             #endregion
             //MaintenanceTasks
             public static readonly string GetSystemInternalProceduresLastTimeActivated = "SELECT ProcedureLastTimeActivated FROM  SystemInternalProcedures WHERE ProcedureID = \"{0}\";";
-            public static readonly string GetIsFileExistByName = "SELECT EXISTS(SELECT 1 FROM File WHERE Name = \"{0}\" LIMIT 1);";
+            public static readonly string GetIsFileExistByName = "SELECT EXISTS(SELECT 1 FROM File WHERE Name = '{0}' LIMIT 1);";
             public static readonly string GetBackupFilesNames = "SELECT F.Name AS FileName FROM Operations  " +
                                                                  "O INNER JOIN File F ON O.BackupPathRID = F.RID ";
             public static readonly string GetIsFileExistByFullPath = "SELECT EXISTS(SELECT 1 FROM ViewAllOriginalFiles WHERE lower(Org_FileName) = lower(\"{0}\") AND lower(Org_FilePath) = lower(\"{1}\")LIMIT 1);";
@@ -255,8 +255,8 @@ namespace BackupAndRestoration.DataLayer
             public static readonly string DeleteFileByRID = "Delete FROM File Where RID = {0};";
             public static readonly string DeleteDirectoryByRID = "Delete FROM Directory Where RID = {0};";
             public static readonly string DeleteProcessByRID = "Delete FROM Process Where RID = {0};";
-            public static string PurgeInsertIntoTemp = "INSERT INTO Temp  SELECT OriginalPathRID,BackupPathRID,ProcessRID FROM Operations WHERE RID < {0}";
-            public static string PurgeDeleteOperations = "Delete FROM Operations WHERE Operations.RID < {0}";
+            public static string PurgeInsertIntoTemp = "INSERT INTO Temp  SELECT OriginalPathRID,BackupPathRID,ProcessRID FROM Operations WHERE RID <= {0}";
+            public static string PurgeDeleteOperations = "Delete FROM Operations WHERE Operations.RID <= {0}";
             public static string PurgeDeleteOrgFiles = "Delete FROM File WHERE RID in (SELECT OrgFile From Temp WHERE OrgFile NOT IN (SELECT OriginalPathRID from Temp INNER JOIN Operations ON Temp.OrgFile == Operations.OriginalPathRID))";
             public static string PurgeDeletebckFiles = "Delete FROM File WHERE RID in (SELECT BackupFile From Temp WHERE BackupFile NOT IN (SELECT BackupPathRID from Temp INNER JOIN Operations ON Temp.BackupFile == Operations.BackupPathRID))";
             public static string PurgeDeleteProcess = "Delete FROM Process WHERE RID in (SELECT Process From Temp WHERE Process  NOT IN (SELECT ProcessRID from Temp INNER JOIN Operations ON Temp.Process == Operations.ProcessRID))";
@@ -337,15 +337,13 @@ namespace BackupAndRestoration.DataLayer
 
                     item.Rows.Clear();
                 }
+                connection.CommitTransaction();
             }
             catch (Exception ex)// Not much to do in case of exception, of this migration the begining (with proper logging)
             {
                 Logger.Instance.ErrorFormat(_source, string.Format("Exception occurred during data migration - ex={0}", ex.ToString()));
                 connection.RollbackTransaction();
-            }
-            finally
-            {
-                connection.CommitTransaction();
+                throw;
             }
 
             connection.Execute(EnableForeignKeyConstraints);

@@ -72,7 +72,7 @@ namespace BackupAndRestoration.Globals
 
             public static readonly string GetSystemInternalProceduresLastTimeActivated = "SELECT ProcedureLastTimeActivated FROM " +
                                                                                         " SystemInternalProcedures WHERE ProcedureID = \"{0}\";";
-            public static readonly string GetIsFileExistByName = "SELECT EXISTS(SELECT 1 FROM File WHERE Name = \"{0}\" LIMIT 1);";
+            public static readonly string GetIsFileExistByName = "SELECT EXISTS(SELECT 1 FROM File WHERE Name = '{0}' LIMIT 1);";
 
             public static readonly string GetBackupFilesNames = "SELECT F.Name AS FileName FROM Operations " +
                                                                  " O INNER JOIN File F ON O.BackupPathRID = F.RID ";
@@ -102,8 +102,8 @@ namespace BackupAndRestoration.Globals
 
             //Purge commands
             public static string PurgeInsertIntoTemp = "INSERT INTO Temp "+
-                                        " SELECT OriginalPathRID,BackupPathRID,ProcessRID FROM Operations WHERE RID < {0}";
-            public static string PurgeDeleteOperations = "Delete FROM Operations WHERE Operations.RID < {0}";
+                                        " SELECT OriginalPathRID,BackupPathRID,ProcessRID FROM Operations WHERE RID <= {0}";
+            public static string PurgeDeleteOperations = "Delete FROM Operations WHERE Operations.RID <= {0}";
             public static string PurgeDeleteOrgFiles = "Delete FROM File WHERE RID in (SELECT OrgFile From Temp "+
                                        "WHERE OrgFile NOT IN (SELECT OriginalPathRID from Temp INNER JOIN Operations "+
                                        "ON Temp.OrgFile == Operations.OriginalPathRID))";

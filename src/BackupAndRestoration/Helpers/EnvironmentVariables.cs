@@ -126,8 +126,11 @@ namespace BackupAndRestoration.Helpers
                     name = name.Replace("%", string.Empty);
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                Logging.Logger.Instance.WriteLog(GetType(), EPNetUtils.Core.LogLevel.ERROR, "User environment variables are not available for [{0}], the system ones are used, Exception={1}", name, ex.ToString());
+                name = System.Environment.ExpandEnvironmentVariables(name);
+            }
             if (appendSuffixSeparatorChar)
                 return string.Format("{0}{1}", name, System.IO.Path.DirectorySeparatorChar);
             else

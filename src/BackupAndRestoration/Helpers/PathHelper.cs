@@ -24,10 +24,9 @@ namespace BackupAndRestoration.Helpers
                 /*The file doesn't exist? no need to increment*/
                 if (!File.Exists(path))
                     return false;
-                /*In cases we want to enforce the first increment, use below to add it*/
-                if (forceFirstIncrement)
-                    path = string.Format("{0} ({1}{2}){3}", Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path)), suffix, 1, Path.GetExtension(path));
-                IncrementFullPath(ref path, File.Exists, suffix);
+                /*In cases we want to enforce the first increment, the path itself counts as taken*/
+                string originalPath = path;
+                IncrementFullPath(ref path, candidate => (forceFirstIncrement && candidate == originalPath) || File.Exists(candidate), suffix);
                 retVal = true;
             }
             catch

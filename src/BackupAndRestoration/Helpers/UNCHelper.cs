@@ -66,7 +66,8 @@ namespace BackupAndRestoration.Helpers
             foreach (var driver in driversList)
             {
                 var cleanMupPrefix = driver + "$" + Path.DirectorySeparatorChar;
-                var driverFormatPrefix = driver + ":" + Path.DirectorySeparatorChar;
+                // the admin$ share is the Windows folder
+                var driverFormatPrefix = driver == "admin" ? Environment.GetFolderPath(Environment.SpecialFolder.Windows) + Path.DirectorySeparatorChar : driver + ":" + Path.DirectorySeparatorChar;
 
                 if (cleaned_path.StartsWith(cleanMupPrefix, StringComparison.CurrentCultureIgnoreCase))
                 {

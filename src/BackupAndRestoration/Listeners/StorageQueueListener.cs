@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using BackupAndRestoration.DataLayer;
 using static BackupAndRestoration.DataLayer.DataAccessConstants;
@@ -34,6 +35,7 @@ namespace BackupAndRestoration.Listeners
         public override void Flush()
         {
             int queueItems = 0;
+            var storedItems = new List<BackupEntity>();
             lock (_syncFlush)
             {
                 using (var db = new BackupRestoreDataAccess())
@@ -46,13 +48,18 @@ namespace BackupAndRestoration.Listeners
                         QueueState.FlushStorageQueueStart();
                         db.Connection.BeginTransaction();
 
-                        queueItems = ProcessQueue(db);
+                        queueItems = ProcessQueue(db, storedItems);
                         db.Connection.CommitTransaction();
                     }
                     catch (Exception ex)
                     {
-                        Logger.Instance.ErrorFormat(GetType(), "StorageQueueListener transaction is failed.", ex);
+                        Logger.Instance.ErrorFormat(GetType(), "StorageQueueListener transaction is failed, [{0}] rolled back items are queued again.", storedItems.Count, ex);
                         db.Connection.RollbackTransaction();
+                        foreach (var backupEntity in storedItems)
+                        {
+                            PurgeData.Instance.UpdateTotalFilesSize(-backupEntity.FileSize);
+                            Queue.Enqueue(backupEntity);
+                        }
                     }
                     finally
                     {
@@ -65,7 +72,7 @@ namespace BackupAndRestoration.Listeners
             }
         }
 
-        private int ProcessQueue(SqliteAccess db)
+        private int ProcessQueue(SqliteAccess db, List<BackupEntity> storedItems)
         {
             int count = 0;
             while (!Queue.IsEmpty)
@@ -100,6 +107,7 @@ namespace BackupAndRestoration.Listeners
                 if (!string.IsNullOrEmpty(backupEntity.AlternatePath))
                     TelemetryData.IncrementNetworkDBInsertions();
 
+                storedItems.Add(backupEntity);
                 count++;
             }
 

@@ -21,6 +21,8 @@ namespace BackupAndRestoration.Providers
 
         private ConcurrentDictionary<long, string> _infoMapper = new ConcurrentDictionary<long, string>();
 
+        private ConcurrentDictionary<long, RequestInfo> _earlyInfo = new ConcurrentDictionary<long, RequestInfo>();
+
         private bool _finishCallRemediate = false;
 
         private bool disposed = false;
@@ -54,10 +56,19 @@ namespace BackupAndRestoration.Providers
             foreach (var path in paths)
             {
                 long requestId = RemediationConnector.Instance.RemediateFile(path, _incidentId, type);
-                if (_registerCallBack && !_infoMapper.ContainsKey(requestId))
+                lock (_lockCallBack)
                 {
-                    _infoMapper.TryAdd(requestId, path);
-                }                
+                    RequestInfo earlyInfo;
+                    if (_registerCallBack && !_infoMapper.ContainsKey(requestId))
+                    {
+                        _infoMapper.TryAdd(requestId, path);
+                        // the callback came before the request was mapped
+                        if (_earlyInfo.TryRemove(requestId, out earlyInfo))
+                        {
+                            RemediationCallback(earlyInfo);
+                        }
+                    }
+                }
             }
 
             _finishCallRemediate = true;
@@ -84,9 +95,16 @@ namespace BackupAndRestoration.Providers
             try
             {
                 string path;
-                if (_infoMapper.TryGetValue(requestInfo.RequestId, out path) && requestInfo.Status != RequestStatus.NotFound && requestInfo.Status != RequestStatus.Pending)
+                lock (_lockCallBack)
                 {
-                    _info.TryAdd(path, requestInfo);
+                    if (!_infoMapper.TryGetValue(requestInfo.RequestId, out path))
+                    {
+                        _earlyInfo[requestInfo.RequestId] = requestInfo;
+                    }
+                    else if (requestInfo.Status != RequestStatus.NotFound && requestInfo.Status != RequestStatus.Pending)
+                    {
+                        _info.TryAdd(path, requestInfo);
+                    }
                 }
 
                 if (_finishCallRemediate && _info.Count == _infoMapper.Count)

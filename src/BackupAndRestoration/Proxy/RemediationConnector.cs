@@ -31,19 +31,19 @@ namespace BackupAndRestoration.Proxy
         {
             try
             {
-                string path = RegistriesHelper.ReadSoftwareRegistryKeyValue(@"WeldeVel\Endpoint Security\Remediation", "InstallDir") + "\\";
+                string path = RegistriesHelper.ReadSoftwareRegistryKeyValue(@"WeldeVel\Endpoint Security\Remediation", "InstallDir");
                 if (string.IsNullOrEmpty(path))
                 {
                     return;
                 }
 
-                AssemblyResolverHelper.AddDirectory(path);
+                AssemblyResolverHelper.AddDirectory(path + "\\");
 
                 Start();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-                
+                Logger.Instance.WriteLog(GetType(), LogLevel.ERROR, "RemediationConnector initialization is failed, Error {0}", ex.ToString());
                 _isInit = false;
                 return;
             }
@@ -81,6 +81,7 @@ namespace BackupAndRestoration.Proxy
             if (IsInit)
             {
                 RemediationProxy.Deinitialize();
+                _isInit = false;
             }
         }
 

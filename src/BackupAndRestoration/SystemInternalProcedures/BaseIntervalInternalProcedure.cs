@@ -53,7 +53,11 @@ namespace BackupAndRestoration.SystemInternalProcedures
                 try
                 {
                     UpdateSystemInternalProcedures(DateTime.Now, procedureState);
-                }catch{ }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Instance.WriteLog(GetType(), LogLevel.ERROR, "Failed to store the status of {0}, Exception: {1}", InternalProceduresType, ex.ToString());
+                }
                 if (ContinueProcedure)
                     SetTimerNextInvoke(DelayTimeForInvoke);
             }

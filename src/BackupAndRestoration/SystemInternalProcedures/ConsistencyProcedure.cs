@@ -132,9 +132,9 @@ namespace BackupAndRestoration.SystemInternalProcedures
             set;
         }
 
-        private float GetBackupActualSize()
+        private long GetBackupActualSize()
         {
-            float actualSize = 0;
+            long actualSize = 0;
 
             foreach (var driverDetails in DriverInfoHelper.drivers())
             {
@@ -157,7 +157,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
 
         public override void PrepareForProcess()
         {
-            ActualSize = (long)GetBackupActualSize();
+            ActualSize = GetBackupActualSize();
         }
 
         public override bool IsProcedureNeeded

@@ -3,7 +3,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
     /// <summary>
     /// Statistics of the backed up files of one extension
     /// </summary>
-    public class FileExtensionData
+    public struct FileExtensionData
     {
         public ulong Count { get; set; }
         public ulong TotalSize { get; set; }

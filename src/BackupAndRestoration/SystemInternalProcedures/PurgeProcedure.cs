@@ -84,7 +84,6 @@ namespace BackupAndRestoration.SystemInternalProcedures
                     }
                     catch (Exception ex)
                     {
-                        result = false;
                         Logger.Instance.WriteLog(GetType(), LogLevel.DEBUG, "Telemetry post failed. Error is " + ex.Message);
                     }
                 }
@@ -171,15 +170,16 @@ namespace BackupAndRestoration.SystemInternalProcedures
 
                     totalItems++;
                     long fileSize = 0;
+                    //The row is deleted whether or not its file is still there
+                    if (Int64.TryParse(row["FileSize"], out fileSize))
+                    {
+                        PurgeData.Instance.UpdateTotalFilesSize(fileSize * -1);
+                        bytesHasBeenDeleted += fileSize;
+                    }
                     //If file is exist, delete it from system
                     string fullBackupFileName = Path.Combine(row["BackupDirPath"], row["BackupFileName"]);
                     if (File.Exists(fullBackupFileName))
                     {
-                        if (Int64.TryParse(row["FileSize"], out fileSize))
-                        {
-                            PurgeData.Instance.UpdateTotalFilesSize(fileSize * -1);
-                            bytesHasBeenDeleted += fileSize;
-                        }
                         // delete backup file
                         File.Delete(fullBackupFileName);
                         totalItemsDeleted++;
@@ -197,7 +197,7 @@ namespace BackupAndRestoration.SystemInternalProcedures
         private void PurgeDeleteFiles(SqliteAccess sql, long lastOperationRID)
         {
             int rowsEffected = 0;
-            Logger.Instance.WriteLog(typeof(PurgeProcedure), LogLevel.DEBUG, "Start Deleting rows from DB , removing operations.RID  < {0}", lastOperationRID);
+            Logger.Instance.WriteLog(typeof(PurgeProcedure), LogLevel.DEBUG, "Start Deleting rows from DB , removing operations.RID  <= {0}", lastOperationRID);
             try
             {
                 Logger.Instance.WriteLog(typeof(PurgeProcedure), LogLevel.DEBUG, "Delete Temp");

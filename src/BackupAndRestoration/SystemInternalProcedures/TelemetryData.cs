@@ -15,11 +15,11 @@ namespace BackupAndRestoration.SystemInternalProcedures
             networkInsertions = NetworkDBInsertions;
         }
 
-        public static void InitializeCounters()
+        public static void InitializeCounters(int driverCalls, int dbInsertions, int networkInsertions)
         {
-            Interlocked.Exchange(ref DriverCallsCount, 0);
-            Interlocked.Exchange(ref DBInsertions, 0);
-            Interlocked.Exchange(ref NetworkDBInsertions, 0);
+            Interlocked.Add(ref DriverCallsCount, -driverCalls);
+            Interlocked.Add(ref DBInsertions, -dbInsertions);
+            Interlocked.Add(ref NetworkDBInsertions, -networkInsertions);
         }
 
         public static void IncrementDriverCalls()

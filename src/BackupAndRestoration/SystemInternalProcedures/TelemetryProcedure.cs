@@ -71,8 +71,8 @@ namespace BackupAndRestoration.SystemInternalProcedures
             var remediationIndex = String.Empty;
 
             TelemetryData.getCounters(ref totalCallsToDriver, ref totalInsertionToDB, ref totalInsertionToNetworkDB);
-            //Now we got the number of entries and then the TelemetryData counters are being reset.
-            TelemetryData.InitializeCounters();
+            //Now we got the number of entries and then the TelemetryData counters drop them, keeping what came since.
+            TelemetryData.InitializeCounters(totalCallsToDriver, totalInsertionToDB, totalInsertionToNetworkDB);
 
             //Telemetry
             try

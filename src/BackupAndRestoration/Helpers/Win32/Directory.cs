@@ -59,40 +59,46 @@ namespace BackupAndRestoration.Helpers.Win32
             NativeTypes.WIN32_FIND_DATA findData;
             IntPtr findHandle = NativeMethods.FindFirstFile(directory + @"\*", out findData);
 
-            if (findHandle != NativeTypes.INVALID_HANDLE_VALUE)
+            try
             {
-                bool found;
-                do
+                if (findHandle != NativeTypes.INVALID_HANDLE_VALUE)
                 {
-                    string currentFileName = findData.cFileName;
-
-                    if ((findData.dwFileAttributes & System.IO.FileAttributes.Directory) != 0)
+                    bool found;
+                    do
                     {
-                        // This is a directory
-                        if (currentFileName != "." && currentFileName != "..")
-                        {
-                            string fullDir = Path.Combine(directory, currentFileName);
-                            Delete(fullDir);
+                        string currentFileName = findData.cFileName;
 
-                            bool res = NativeMethods.RemoveDirectory(fullDir);
-                            int lastWin32Err = Marshal.GetLastWin32Error();
-                            if (!res)
+                        if ((findData.dwFileAttributes & System.IO.FileAttributes.Directory) != 0)
+                        {
+                            // This is a directory
+                            if (currentFileName != "." && currentFileName != "..")
                             {
-                                throw new Win32Exception(lastWin32Err);
+                                string fullDir = Path.Combine(directory, currentFileName);
+                                Delete(fullDir);
+
+                                bool res = NativeMethods.RemoveDirectory(fullDir);
+                                int lastWin32Err = Marshal.GetLastWin32Error();
+                                if (!res)
+                                {
+                                    throw new Win32Exception(lastWin32Err);
+                                }
                             }
                         }
-                    }
-                    else
-                    {
-                        // This is a file in the directory
-                        EPNetUtils.Helper.FileHelper.DeleteFileUsingWinApi(Path.Combine(directory, currentFileName));
-                    }
-                    found = NativeMethods.FindNextFile(findHandle, out findData);
-                } while (found);
+                        else
+                        {
+                            // This is a file in the directory
+                            EPNetUtils.Helper.FileHelper.DeleteFileUsingWinApi(Path.Combine(directory, currentFileName));
+                        }
+                        found = NativeMethods.FindNextFile(findHandle, out findData);
+                    } while (found);
 
 
+                }
             }
-            NativeMethods.FindClose(findHandle);
+            finally
+            {
+                NativeMethods.FindClose(findHandle);
+            }
         }
 
         public static bool Exists(string directory)
