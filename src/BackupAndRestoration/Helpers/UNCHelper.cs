@@ -12,6 +12,7 @@ namespace BackupAndRestoration.Helpers
         private static readonly string MupPrefix;
         private static List<string> driversList;
         private static string machineName;
+        private static string windowsFolderPrefix;
 
         static UNCHelper()
         {
@@ -20,6 +21,8 @@ namespace BackupAndRestoration.Helpers
             driversList.Add("admin");
             MupPrefix = string.Format(@"{0}device{0}mup{0}", Path.DirectorySeparatorChar);
             machineName = Environment.MachineName + Path.DirectorySeparatorChar;
+            // the admin$ share is the Windows folder
+            windowsFolderPrefix = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + Path.DirectorySeparatorChar;
         }
 
         /// <summary>
@@ -66,8 +69,7 @@ namespace BackupAndRestoration.Helpers
             foreach (var driver in driversList)
             {
                 var cleanMupPrefix = driver + "$" + Path.DirectorySeparatorChar;
-                // the admin$ share is the Windows folder
-                var driverFormatPrefix = driver == "admin" ? Environment.GetFolderPath(Environment.SpecialFolder.Windows) + Path.DirectorySeparatorChar : driver + ":" + Path.DirectorySeparatorChar;
+                var driverFormatPrefix = driver == "admin" ? windowsFolderPrefix : driver + ":" + Path.DirectorySeparatorChar;
 
                 if (cleaned_path.StartsWith(cleanMupPrefix, StringComparison.CurrentCultureIgnoreCase))
                 {
